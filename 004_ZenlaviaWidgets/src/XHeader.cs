@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using VisualStyles = System.Windows.Forms.VisualStyles;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.ComponentModel;
