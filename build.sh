@@ -9,4 +9,8 @@ case "${1:-}" in
     cd tests/bin/Debug/net48
     xvfb-run -a mono "$runner" Tests.dll -noshadow
     ;;
+  data)
+    shift
+    mono examples/Data/bin/Debug/net48/DataExample.exe "$@"
+    ;;
 esac
