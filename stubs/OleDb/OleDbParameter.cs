@@ -8,7 +8,7 @@ namespace System.Data.OleDb
 	{
 		private DbType? dbType;
 
-		public OleDbParameter() { ParameterName = ""; SourceColumn = ""; SourceVersion = DataRowVersion.Current; }
+		public OleDbParameter() { ParameterName = ""; SourceColumn = ""; SourceVersion = DataRowVersion.Current; Direction = ParameterDirection.Input; }
 		public OleDbParameter(string name, object value) : this() { ParameterName = name; Value = value; }
 		public OleDbParameter(string name, OleDbType type) : this() { ParameterName = name; OleDbType = type; }
 		public OleDbParameter(string name, OleDbType type, int size) : this(name, type) { Size = size; }
