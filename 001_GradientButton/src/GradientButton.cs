@@ -148,6 +148,7 @@ namespace GradientButton
 			{
 				g.SmoothingMode = SmoothingMode.AntiAlias;
 
+                g.FillPath(backBrush, path);
                 bool isHovered = (state & DrawItemState.HotLight) == DrawItemState.HotLight;
                 Pen pen = isHovered ? SystemPens.Highlight : SystemPens.ControlDark;
                 g.DrawPath(pen, path);
@@ -177,6 +178,14 @@ namespace GradientButton
                 format.FormatFlags = StringFormatFlags.LineLimit;
 
                 g.DrawString(header, headerFont,
+                    highlighted ? SystemBrushes.Highlight : SystemBrushes.ControlText, bounds, format);
+
+                // The details start right under the centred header, inside the same bounds.
+                int top = (bounds.Height + (int)g.MeasureString(header, headerFont, bounds.Width, format).Height) / 2;
+                bounds.Y += top;
+                bounds.Height -= top;
+                format.LineAlignment = StringAlignment.Near;
+                g.DrawString(details, detailsFont,
                     highlighted ? SystemBrushes.Highlight : SystemBrushes.ControlText, bounds, format);
             }
         }
