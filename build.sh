@@ -9,4 +9,8 @@ case "${1:-}" in
     cd tests/bin/Debug/net48
     xvfb-run -a mono "$runner" Tests.dll -noshadow
     ;;
+  controls)
+    run=(mono examples/Controls/bin/Debug/net48/ControlsExample.exe "${@:2}")
+    if [ -n "${DISPLAY:-}" ]; then "${run[@]}"; else xvfb-run -a "${run[@]}"; fi
+    ;;
 esac
