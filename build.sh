@@ -10,7 +10,10 @@ case "${1:-}" in
     xvfb-run -a mono "$runner" Tests.dll -noshadow
     ;;
   data)
-    shift
-    mono examples/Data/bin/Debug/net48/DataExample.exe "$@"
+    mono examples/Data/bin/Debug/net48/DataExample.exe "${@:2}"
+    ;;
+  controls)
+    run=(mono examples/Controls/bin/Debug/net48/ControlsExample.exe "${@:2}")
+    if [ -n "${DISPLAY:-}" ]; then "${run[@]}"; else xvfb-run -a "${run[@]}"; fi
     ;;
 esac
