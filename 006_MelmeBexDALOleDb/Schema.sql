@@ -68,3 +68,31 @@ CREATE TABLE Histories (
 	UserID VARCHAR(20),
 	Description VARCHAR(255)
 );
+
+-- Transaction numbers
+
+CREATE TABLE TransactNumbers (
+	TransactID INT NOT NULL PRIMARY KEY,
+	TransactNo VARCHAR(30),
+	TransactType VARCHAR(10),
+	Status INT,
+	LastUpdated DATETIME
+);
+
+CREATE TABLE TransactSettings (
+	TransactType VARCHAR(10) NOT NULL PRIMARY KEY,
+	NoPrefix VARCHAR(20),
+	StartingNumber INT,
+	LastSavedCounter INT,
+	Visible BIT
+);
+
+CREATE TABLE StockInBarcodes (
+	BarcodeID VARCHAR(50) NOT NULL PRIMARY KEY,
+	BoxID VARCHAR(50)
+);
+
+CREATE TABLE SaleOrders (
+	SaleOrderID INTEGER PRIMARY KEY,
+	TransactionID VARCHAR(50)
+);
