@@ -7,7 +7,7 @@ case "${1:-}" in
   test)
     runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
     cd tests/bin/Debug/net48
-    xvfb-run -a mono "$runner" Tests.dll -noshadow
+    xvfb-run -a -n $((100 + RANDOM % 5000)) mono "$runner" Tests.dll -noshadow
     ;;
   data)
     mono examples/Data/bin/Debug/net48/DataExample.exe "${@:2}"
