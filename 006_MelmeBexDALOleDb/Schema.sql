@@ -68,3 +68,128 @@ CREATE TABLE Histories (
 	UserID VARCHAR(20),
 	Description VARCHAR(255)
 );
+
+-- Sales quotes and orders
+
+CREATE TABLE SaleQuotes (
+	SaleQuoteID INTEGER PRIMARY KEY,
+	TransactionID VARCHAR(50),
+	SaleQuoteDate DATETIME,
+	CustomerPO INT,
+	ShipVia VARCHAR(30),
+	Terms VARCHAR(50),
+	SalesRepID VARCHAR(50),
+	SalesTax DOUBLE,
+	Freight DOUBLE,
+	BillingAddress VARCHAR(200),
+	ShippingAddress VARCHAR(200),
+	DeliveryDate DATETIME,
+	CustomerID VARCHAR(50),
+	SaleMemo VARCHAR(50),
+	ShippingMethodID VARCHAR(50),
+	ShipDate DATETIME,
+	Amount DOUBLE,
+	ConvertedID INT
+);
+
+CREATE TABLE SaleQuoteDetails (
+	SaleQuoteDetailID INTEGER PRIMARY KEY,
+	TransactionID VARCHAR(50),
+	ItemID VARCHAR(50),
+	Description VARCHAR(50),
+	Quantity INT,
+	UnitPrice DOUBLE,
+	LUC DOUBLE,
+	Amount DOUBLE,
+	Remark VARCHAR(50)
+);
+
+CREATE TABLE SaleOrders (
+	SaleOrderID INTEGER PRIMARY KEY,
+	TransactionID VARCHAR(50),
+	SaleOrderDate DATETIME,
+	CustomerPO INT,
+	ShipVia VARCHAR(30),
+	Terms VARCHAR(50),
+	SalesRepID VARCHAR(50),
+	SalesTax DOUBLE,
+	Freight DOUBLE,
+	BillingAddress VARCHAR(200),
+	ShippingAddress VARCHAR(200),
+	DeliveryDate DATETIME,
+	CustomerID VARCHAR(50),
+	SaleMemo VARCHAR(50),
+	ShippingMethodID VARCHAR(50),
+	ShipDate DATETIME,
+	Amount DOUBLE,
+	SaleQuoteNo INT,
+	CloseSO INT,
+	HasInvoices INT
+);
+
+CREATE TABLE SaleOrderDetails (
+	SaleOrderDetailID INTEGER PRIMARY KEY,
+	TransactionID VARCHAR(50),
+	ItemID VARCHAR(50),
+	Description VARCHAR(50),
+	Quantity INT,
+	ShippedQty INT,
+	UnitPrice DOUBLE,
+	LUC DOUBLE,
+	Amount DOUBLE,
+	Remark VARCHAR(50)
+);
+
+CREATE TABLE SaleInvoices (
+	SaleInvoiceID INTEGER PRIMARY KEY,
+	TransactionID VARCHAR(50),
+	SaleInvoiceDate DATETIME,
+	CustomerPO INT,
+	ShipVia VARCHAR(30),
+	Terms VARCHAR(50),
+	SalesRepID VARCHAR(50),
+	SalesTax DOUBLE,
+	Freight DOUBLE,
+	BillingAddress VARCHAR(200),
+	ShippingAddress VARCHAR(200),
+	DeliveryDate DATETIME,
+	CustomerID VARCHAR(50),
+	SaleMemo VARCHAR(50),
+	ShippingMethodID VARCHAR(50),
+	GrandTotal DOUBLE,
+	NetDueAmount DOUBLE
+);
+
+CREATE TABLE SaleInvoiceDetails (
+	SaleInvoiceDetailID INTEGER PRIMARY KEY,
+	TransactionID VARCHAR(50),
+	ItemID VARCHAR(50),
+	Description VARCHAR(50),
+	Quantity INT,
+	UnitPrice DOUBLE,
+	LUC DOUBLE,
+	Amount DOUBLE,
+	Remark VARCHAR(50)
+);
+
+CREATE TABLE Items (
+	ItemID VARCHAR(50) NOT NULL PRIMARY KEY,
+	QtyOnHand INT,
+	QtyAvailable INT,
+	QtyOnSO INT
+);
+
+CREATE TABLE TransactNumbers (
+	TransactID INT NOT NULL PRIMARY KEY,
+	TransactNo VARCHAR(30),
+	TransactType VARCHAR(10),
+	Status INT,
+	LastUpdated DATETIME
+);
+
+CREATE TABLE TransactSettings (
+	TransactType VARCHAR(10) NOT NULL PRIMARY KEY,
+	NoPrefix VARCHAR(10),
+	StartingNumber INT,
+	LastSavedCounter INT
+);
