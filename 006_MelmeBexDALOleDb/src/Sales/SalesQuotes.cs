@@ -138,6 +138,7 @@ namespace MelmeBex.DAL.OleDb.Sales
 				masterDataTable.AcceptChanges();
 			
 				transaction.Commit();
+				result = true;
 			}
 			catch 
 			{
