@@ -145,6 +145,7 @@ namespace MelmeBex.DAL.OleDb.Sales
                     da.InsertCommand = InsertCommand;
                     da.DeleteCommand = DeleteCommand;
                     da.UpdateCommand = UpdateCommand;
+                    da.AcceptChangesDuringUpdate = false;
                     da.Update(masterDataTable);
                 }
 
