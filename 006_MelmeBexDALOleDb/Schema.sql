@@ -92,7 +92,112 @@ CREATE TABLE StockInBarcodes (
 	BoxID VARCHAR(50)
 );
 
+-- Sales quotes and orders
+
+CREATE TABLE SaleQuotes (
+	SaleQuoteID INTEGER PRIMARY KEY,
+	TransactionID VARCHAR(50),
+	SaleQuoteDate DATETIME,
+	CustomerPO INT,
+	ShipVia VARCHAR(30),
+	Terms VARCHAR(50),
+	SalesRepID VARCHAR(50),
+	SalesTax DOUBLE,
+	Freight DOUBLE,
+	BillingAddress VARCHAR(200),
+	ShippingAddress VARCHAR(200),
+	DeliveryDate DATETIME,
+	CustomerID VARCHAR(50),
+	SaleMemo VARCHAR(50),
+	ShippingMethodID VARCHAR(50),
+	ShipDate DATETIME,
+	Amount DOUBLE,
+	ConvertedID INT
+);
+
+CREATE TABLE SaleQuoteDetails (
+	SaleQuoteDetailID INTEGER PRIMARY KEY,
+	TransactionID VARCHAR(50),
+	ItemID VARCHAR(50),
+	Description VARCHAR(50),
+	Quantity INT,
+	UnitPrice DOUBLE,
+	LUC DOUBLE,
+	Amount DOUBLE,
+	Remark VARCHAR(50)
+);
+
 CREATE TABLE SaleOrders (
 	SaleOrderID INTEGER PRIMARY KEY,
-	TransactionID VARCHAR(50)
+	TransactionID VARCHAR(50),
+	SaleOrderDate DATETIME,
+	CustomerPO INT,
+	ShipVia VARCHAR(30),
+	Terms VARCHAR(50),
+	SalesRepID VARCHAR(50),
+	SalesTax DOUBLE,
+	Freight DOUBLE,
+	BillingAddress VARCHAR(200),
+	ShippingAddress VARCHAR(200),
+	DeliveryDate DATETIME,
+	CustomerID VARCHAR(50),
+	SaleMemo VARCHAR(50),
+	ShippingMethodID VARCHAR(50),
+	ShipDate DATETIME,
+	Amount DOUBLE,
+	SaleQuoteNo INT,
+	CloseSO INT,
+	HasInvoices INT
+);
+
+CREATE TABLE SaleOrderDetails (
+	SaleOrderDetailID INTEGER PRIMARY KEY,
+	TransactionID VARCHAR(50),
+	ItemID VARCHAR(50),
+	Description VARCHAR(50),
+	Quantity INT,
+	ShippedQty INT,
+	UnitPrice DOUBLE,
+	LUC DOUBLE,
+	Amount DOUBLE,
+	Remark VARCHAR(50)
+);
+
+CREATE TABLE SaleInvoices (
+	SaleInvoiceID INTEGER PRIMARY KEY,
+	TransactionID VARCHAR(50),
+	SaleInvoiceDate DATETIME,
+	CustomerPO INT,
+	ShipVia VARCHAR(30),
+	Terms VARCHAR(50),
+	SalesRepID VARCHAR(50),
+	SalesTax DOUBLE,
+	Freight DOUBLE,
+	BillingAddress VARCHAR(200),
+	ShippingAddress VARCHAR(200),
+	DeliveryDate DATETIME,
+	CustomerID VARCHAR(50),
+	SaleMemo VARCHAR(50),
+	ShippingMethodID VARCHAR(50),
+	GrandTotal DOUBLE,
+	NetDueAmount DOUBLE
+);
+
+CREATE TABLE SaleInvoiceDetails (
+	SaleInvoiceDetailID INTEGER PRIMARY KEY,
+	TransactionID VARCHAR(50),
+	ItemID VARCHAR(50),
+	Description VARCHAR(50),
+	Quantity INT,
+	UnitPrice DOUBLE,
+	LUC DOUBLE,
+	Amount DOUBLE,
+	Remark VARCHAR(50)
+);
+
+CREATE TABLE Items (
+	ItemID VARCHAR(50) NOT NULL PRIMARY KEY,
+	QtyOnHand INT,
+	QtyAvailable INT,
+	QtyOnSO INT
 );
