@@ -36,7 +36,7 @@ CREATE TABLE ShippingMethods (
 );
 
 CREATE TABLE RegisteredUser (
-	UserID VARCHAR(50),
+	UserID VARCHAR(50) NOT NULL PRIMARY KEY,
 	EncKey MEMO
 );
 
