@@ -68,3 +68,126 @@ CREATE TABLE Histories (
 	UserID VARCHAR(20),
 	Description VARCHAR(255)
 );
+
+-- Purchase orders and payments
+
+CREATE TABLE PurchaseOrders (
+	PurchaseOrderID INTEGER PRIMARY KEY,
+	TransactionID VARCHAR(50),
+	PurchaseDate DATETIME,
+	ShipDate DATETIME,
+	ShipTo VARCHAR(200),
+	SupplierInvNo VARCHAR(50),
+	VendorID VARCHAR(30),
+	PurchaseMemo VARCHAR(50),
+	Freight DOUBLE,
+	Tax DOUBLE,
+	ShippingMethodID VARCHAR(30),
+	ClosePO INT,
+	RemitTo VARCHAR(200),
+	Total DOUBLE
+);
+
+CREATE TABLE PurchaseOrderDetails (
+	PurchaseOrderDetailID INTEGER PRIMARY KEY,
+	TransactionID VARCHAR(50),
+	ItemID VARCHAR(50),
+	Quantity INT
+);
+
+CREATE TABLE Payments (
+	PaymentID INTEGER PRIMARY KEY,
+	TransactionID VARCHAR(50),
+	PaymentDate DATETIME,
+	VendorID VARCHAR(30),
+	PaymentAmount DOUBLE,
+	Reference VARCHAR(200),
+	FullAddress VARCHAR(200),
+	PaymentMemo VARCHAR(200),
+	PaymentMethodID VARCHAR(30),
+	IsPrepayment INT,
+	PrepaymentUsed DOUBLE
+);
+
+CREATE TABLE PaymentApplyForInvoiceDetails (
+	RecordID INTEGER PRIMARY KEY,
+	TransactionID VARCHAR(50),
+	PurchaseInvoiceTransactionID VARCHAR(50),
+	IsInvoice INT,
+	IsPrepayment INT,
+	IsPaid INT,
+	RealAmountPaid DOUBLE
+);
+
+CREATE TABLE Expenses (
+	ExpenseID INTEGER PRIMARY KEY,
+	TransactionID VARCHAR(50),
+	ItemID VARCHAR(50),
+	Quantity INT,
+	LUC DOUBLE,
+	IsExpiryUsed INT,
+	ExpiryDate DATETIME
+);
+
+CREATE TABLE PurchaseInvoices (
+	PurchaseInvoiceID INTEGER PRIMARY KEY,
+	TransactionID VARCHAR(50),
+	Total DOUBLE,
+	Paid DOUBLE,
+	IsPaid INT,
+	CreditNoteAmount DOUBLE,
+	InvoiceStatus INT
+);
+
+CREATE TABLE PurchaseCreditNotes (
+	PurchaseCreditNoteID INTEGER PRIMARY KEY,
+	TransactionID VARCHAR(50),
+	AmountUsed DOUBLE,
+	IsPaid INT
+);
+
+CREATE TABLE Items (
+	ItemID VARCHAR(50) NOT NULL PRIMARY KEY,
+	QtyOnHand INT,
+	QtyAvailable INT,
+	QtyOnPO INT,
+	LUC DOUBLE,
+	AvgCost DOUBLE,
+	CostingMethod INT
+);
+
+CREATE TABLE Inventory (
+	RecordID INTEGER PRIMARY KEY,
+	BatchNo VARCHAR(50),
+	Qty INT
+);
+
+CREATE TABLE InventoryCost (
+	RecordID INTEGER PRIMARY KEY,
+	BatchNo VARCHAR(50),
+	ItemID VARCHAR(50),
+	QtyIn INT,
+	QtyOut INT,
+	Cost DOUBLE,
+	AdjustmentNo VARCHAR(50),
+	ExpiryDate DATETIME,
+	CreatedDate DATETIME,
+	CreatedBy VARCHAR(50),
+	PaymentTransactionID VARCHAR(50)
+);
+
+CREATE TABLE InventoryTransactions (
+	RecordID INTEGER PRIMARY KEY,
+	BatchNo VARCHAR(50),
+	ReferenceTransactionID VARCHAR(50),
+	Qty INT,
+	Cost DOUBLE,
+	CreatedDate DATETIME,
+	CreatedBy VARCHAR(50),
+	TransactionType INT,
+	ItemID VARCHAR(50),
+	ReferenceInventoryCostRecordID INT,
+	RelatedRecordID INT,
+	TabOrder INT,
+	RecordOrder INT
+);
