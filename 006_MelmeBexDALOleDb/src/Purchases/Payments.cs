@@ -160,6 +160,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
                 adapter.UpdateCommand = pUpdateCmd;
                 adapter.DeleteCommand = pDeleteCmd;
                 adapter.InsertCommand = pInsertCmd;
+                adapter.AcceptChangesDuringUpdate = false;
 
                 // Inserts, updates and deletes the header according to each row's RowState.
                 // AcceptChanges on the master table is held back until after commit, so a rollback

@@ -116,6 +116,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
                 tableAdapter.UpdateCommand = myUpdateCommand;
                 tableAdapter.DeleteCommand = myDeleteCommand;
                 tableAdapter.InsertCommand = myInsertCommand;
+                tableAdapter.AcceptChangesDuringUpdate = false;
 
 				//Update the changes to the database
 				tableAdapter.Update(masterDataTable);
