@@ -12,8 +12,8 @@ namespace Tests
 		// Item A has 12 on hand, 20 available and 3 on sales orders, as in the comments' examples.
 		public SalesTests()
 		{
-			Sql("INSERT INTO TransactSettings VALUES ('SO', 'SO', 0, 0, 1); INSERT INTO TransactSettings VALUES ('SI', 'SI', 0, 0, 1);" +
-				"INSERT INTO Items VALUES ('A', 12, 20, 3); INSERT INTO Items VALUES ('B', 10, 10, 0)");
+			Sql("INSERT INTO TransactSettings (TransactType, NoPrefix, StartingNumber, LastSavedCounter) VALUES ('SO', 'SO', 0, 0), ('SI', 'SI', 0, 0);" +
+				"INSERT INTO Items (ItemID, QtyOnHand, QtyAvailable, QtyOnSO) VALUES ('A', 12, 20, 3), ('B', 10, 10, 0)");
 		}
 
 		DataTable Sql(string sql) { return data.QueryExecutor.Execute(sql); }
