@@ -68,3 +68,145 @@ CREATE TABLE Histories (
 	UserID VARCHAR(20),
 	Description VARCHAR(255)
 );
+
+-- Sale credit notes
+
+CREATE TABLE SaleCreditNotes (
+	TransactionID VARCHAR(50) NOT NULL PRIMARY KEY,
+	SaleCreditNoteDate DATETIME,
+	CustomerPO INT,
+	ShipVia VARCHAR(30),
+	Terms VARCHAR(50),
+	SalesRepID VARCHAR(50),
+	SalesTax DOUBLE,
+	Freight DOUBLE,
+	BillingAddress VARCHAR(200),
+	CustomerID VARCHAR(50),
+	CreditMemo VARCHAR(100),
+	ShippingMethodID VARCHAR(50),
+	SaleInvoiceTransactionID VARCHAR(50),
+	GrandTotal DOUBLE,
+	AmountPaid DOUBLE,
+	AppliedCreditAmount DOUBLE
+);
+
+CREATE TABLE SaleCreditNoteDetails (
+	SaleCreditNoteDetailID INTEGER PRIMARY KEY,
+	TransactionID VARCHAR(50),
+	ItemID VARCHAR(50),
+	Quantity INT,
+	Cost DOUBLE,
+	IsExpiryUsed INT,
+	ExpiryDate DATETIME
+);
+
+CREATE TABLE ApplyForSaleInvoiceDetails (
+	ApplyForSaleInvoiceDetailID INTEGER PRIMARY KEY,
+	TransactionID VARCHAR(50),
+	ItemID VARCHAR(50),
+	Returned INT,
+	Cost DOUBLE,
+	FromSaleOrder INT
+);
+
+CREATE TABLE ApplyForSaleOrderDetails (
+	ApplyForSaleOrderDetailID INTEGER PRIMARY KEY,
+	TransactionID VARCHAR(50),
+	ItemID VARCHAR(50),
+	Shipped INT,
+	Returned INT
+);
+
+CREATE TABLE SaleInvoices (
+	SaleInvoiceID INTEGER PRIMARY KEY,
+	TransactionID VARCHAR(50),
+	SaleInvoiceDate DATETIME,
+	CustomerPO INT,
+	ShipVia VARCHAR(30),
+	Terms VARCHAR(50),
+	SalesRepID VARCHAR(50),
+	SalesTax DOUBLE,
+	Freight DOUBLE,
+	BillingAddress VARCHAR(200),
+	ShippingAddress VARCHAR(200),
+	DeliveryDate DATETIME,
+	CustomerID VARCHAR(50),
+	SaleMemo VARCHAR(50),
+	ShippingMethodID VARCHAR(50),
+	SaleQuoteTransactionID VARCHAR(50),
+	IsFromQuote BIT,
+	SaleOrderTransactionID VARCHAR(50),
+	GrandTotal DOUBLE,
+	AmountPaid DOUBLE,
+	ShipDate DATETIME,
+	RealAmountPaid DOUBLE,
+	CreditAmount DOUBLE,
+	PaymentStatus INT,
+	AppliedCreditAmount DOUBLE,
+	NetDueAmount DOUBLE
+);
+
+CREATE TABLE SaleInvoiceDetails (
+	SaleInvoiceDetailID INTEGER PRIMARY KEY,
+	TransactionID VARCHAR(50),
+	ItemID VARCHAR(50),
+	Quantity INT,
+	Returned INT
+);
+
+CREATE TABLE Items (
+	ItemID VARCHAR(50) NOT NULL PRIMARY KEY,
+	CostingMethod INT,
+	AvgCost DOUBLE,
+	LUC DOUBLE,
+	QtyOnHand INT,
+	QtyAvailable INT
+);
+
+CREATE TABLE Inventory (
+	BatchNo VARCHAR(50) NOT NULL PRIMARY KEY,
+	Qty INT
+);
+
+CREATE TABLE InventoryCost (
+	RecordID INTEGER PRIMARY KEY,
+	BatchNo VARCHAR(50),
+	ItemID VARCHAR(50),
+	QtyIn INT,
+	QtyOut INT,
+	Cost DOUBLE,
+	AdjustmentNo VARCHAR(50),
+	ExpiryDate DATETIME,
+	CreatedDate DATETIME,
+	CreatedBy VARCHAR(50),
+	RelatedRecordID INT,
+	SaleCreditNoteTransactionID VARCHAR(50),
+	SaleInvoiceTransactionID VARCHAR(50)
+);
+
+CREATE TABLE InventoryTransactions (
+	RecordID INTEGER PRIMARY KEY,
+	BatchNo VARCHAR(50),
+	ReferenceTransactionID VARCHAR(50),
+	Qty INT,
+	Cost DOUBLE,
+	CreatedDate DATETIME,
+	CreatedBy VARCHAR(50),
+	TransactionType INT,
+	ItemID VARCHAR(50),
+	ReferenceInventoryCostRecordID INT,
+	RelatedRecordID INT,
+	TabOrder INT,
+	RecordOrder INT
+);
+
+CREATE TABLE StockInBarcodes (
+	BarcodeID VARCHAR(50) NOT NULL PRIMARY KEY,
+	BoxID VARCHAR(50)
+);
+
+CREATE TABLE IMEIList (
+	BarcodeID VARCHAR(50) NOT NULL,
+	TransactionID VARCHAR(50) NOT NULL,
+	PRIMARY KEY (BarcodeID, TransactionID)
+);
