@@ -349,14 +349,15 @@ namespace MelmeBex.DAL.OleDb.Sales
 						qtyChgs -= Convert.ToInt32(r["Returned", DataRowVersion.Original]);
 					}
 					isFromSO = false;
+					DataRowVersion version = r.RowState == DataRowState.Deleted ? DataRowVersion.Original : DataRowVersion.Current;
 					// FromSaleOrder = 1 means the returned quantity is kept on
 					// ApplyForSaleOrderDetails. Otherwise it is kept on SaleInvoiceDetails.
-					if(r["FromSaleOrder"] != System.DBNull.Value)
+					if(r["FromSaleOrder", version] != System.DBNull.Value)
 					{
-						isFromSO = Convert.ToInt32(r["FromSaleOrder"]) == 1;
+						isFromSO = Convert.ToInt32(r["FromSaleOrder", version]) == 1;
 					}
 					
-					cmd.CommandText = string.Format(cmdText, isFromSO ? "ApplyForSaleOrderDetails" : "SaleInvoiceDetails",  qtyChgs, EscapeSqlValue(siTxID), EscapeSqlValue(Convert.ToString(r["ItemID"])));
+					cmd.CommandText = string.Format(cmdText, isFromSO ? "ApplyForSaleOrderDetails" : "SaleInvoiceDetails",  qtyChgs, EscapeSqlValue(siTxID), EscapeSqlValue(Convert.ToString(r["ItemID", version])));
 					cmd.ExecuteNonQuery();	
 				}
 				ret = true;
