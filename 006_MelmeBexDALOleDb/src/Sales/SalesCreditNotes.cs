@@ -1150,9 +1150,9 @@ WHERE RecordID = @recordID";
 			#region "Editing & Insert New (Effected by costing method)"
 			else
 			{
-				// When an existing document is edited, its previous movements are first reversed
-				// exactly as they are on delete. The code below then rebuilds them from the
-				// current rows. A new record has nothing to reverse.
+				// When an existing document is edited, the previous movements of this table's lines
+				// (by TabOrder) are first reversed exactly as they are on delete. The code below then
+				// rebuilds them from the current rows. A new record has nothing to reverse.
 				if(!IsNewRecord && dataTable.Rows.Count > 0)
 				{
 					List<DataRow> deletedRow = new List<DataRow>();
@@ -1166,6 +1166,7 @@ WHERE RecordID = @recordID";
 					{
 						dvInventoryTransaction = new DataView(inventoryTransactionTable, "ReferenceTransactionID = '" + dataTable.Rows[0]["TransactionID"].ToString() + "'", null, DataViewRowState.CurrentRows);
 					}
+					dvInventoryTransaction.RowFilter += " AND TabOrder = " + (IsSalesCreditNoteDetailsTable ? 1 : 0);
 					if(dvInventoryTransaction != null)
 					{
 						foreach (DataRowView dataRowView in dvInventoryTransaction)
