@@ -180,7 +180,16 @@ CREATE TABLE SaleInvoices (
 	SaleMemo VARCHAR(50),
 	ShippingMethodID VARCHAR(50),
 	GrandTotal DOUBLE,
-	NetDueAmount DOUBLE
+	NetDueAmount DOUBLE,
+	SaleQuoteTransactionID VARCHAR(50),
+	IsFromQuote BIT,
+	SaleOrderTransactionID VARCHAR(50),
+	AmountPaid DOUBLE,
+	ShipDate DATETIME,
+	RealAmountPaid DOUBLE,
+	CreditAmount DOUBLE,
+	PaymentStatus INT,
+	AppliedCreditAmount DOUBLE
 );
 
 CREATE TABLE SaleInvoiceDetails (
@@ -192,7 +201,8 @@ CREATE TABLE SaleInvoiceDetails (
 	UnitPrice DOUBLE,
 	LUC DOUBLE,
 	Amount DOUBLE,
-	Remark VARCHAR(50)
+	Remark VARCHAR(50),
+	Returned INT
 );
 
 CREATE TABLE Items (
@@ -300,7 +310,10 @@ CREATE TABLE InventoryCost (
 	ExpiryDate DATETIME,
 	CreatedDate DATETIME,
 	CreatedBy VARCHAR(50),
-	PaymentTransactionID VARCHAR(50)
+	PaymentTransactionID VARCHAR(50),
+	RelatedRecordID INT,
+	SaleCreditNoteTransactionID VARCHAR(50),
+	SaleInvoiceTransactionID VARCHAR(50)
 );
 
 CREATE TABLE InventoryTransactions (
@@ -317,4 +330,58 @@ CREATE TABLE InventoryTransactions (
 	RelatedRecordID INT,
 	TabOrder INT,
 	RecordOrder INT
+);
+
+-- Sale credit notes
+
+CREATE TABLE SaleCreditNotes (
+	TransactionID VARCHAR(50) NOT NULL PRIMARY KEY,
+	SaleCreditNoteDate DATETIME,
+	CustomerPO INT,
+	ShipVia VARCHAR(30),
+	Terms VARCHAR(50),
+	SalesRepID VARCHAR(50),
+	SalesTax DOUBLE,
+	Freight DOUBLE,
+	BillingAddress VARCHAR(200),
+	CustomerID VARCHAR(50),
+	CreditMemo VARCHAR(100),
+	ShippingMethodID VARCHAR(50),
+	SaleInvoiceTransactionID VARCHAR(50),
+	GrandTotal DOUBLE,
+	AmountPaid DOUBLE,
+	AppliedCreditAmount DOUBLE
+);
+
+CREATE TABLE SaleCreditNoteDetails (
+	SaleCreditNoteDetailID INTEGER PRIMARY KEY,
+	TransactionID VARCHAR(50),
+	ItemID VARCHAR(50),
+	Quantity INT,
+	Cost DOUBLE,
+	IsExpiryUsed INT,
+	ExpiryDate DATETIME
+);
+
+CREATE TABLE ApplyForSaleInvoiceDetails (
+	ApplyForSaleInvoiceDetailID INTEGER PRIMARY KEY,
+	TransactionID VARCHAR(50),
+	ItemID VARCHAR(50),
+	Returned INT,
+	Cost DOUBLE,
+	FromSaleOrder INT
+);
+
+CREATE TABLE ApplyForSaleOrderDetails (
+	ApplyForSaleOrderDetailID INTEGER PRIMARY KEY,
+	TransactionID VARCHAR(50),
+	ItemID VARCHAR(50),
+	Shipped INT,
+	Returned INT
+);
+
+CREATE TABLE IMEIList (
+	BarcodeID VARCHAR(50) NOT NULL,
+	TransactionID VARCHAR(50) NOT NULL,
+	PRIMARY KEY (BarcodeID, TransactionID)
 );

@@ -349,14 +349,15 @@ namespace MelmeBex.DAL.OleDb.Sales
 						qtyChgs -= Convert.ToInt32(r["Returned", DataRowVersion.Original]);
 					}
 					isFromSO = false;
+					DataRowVersion version = r.RowState == DataRowState.Deleted ? DataRowVersion.Original : DataRowVersion.Current;
 					// FromSaleOrder = 1 means the returned quantity is kept on
 					// ApplyForSaleOrderDetails. Otherwise it is kept on SaleInvoiceDetails.
-					if(r["FromSaleOrder"] != System.DBNull.Value)
+					if(r["FromSaleOrder", version] != System.DBNull.Value)
 					{
-						isFromSO = Convert.ToInt32(r["FromSaleOrder"]) == 1;
+						isFromSO = Convert.ToInt32(r["FromSaleOrder", version]) == 1;
 					}
 					
-					cmd.CommandText = string.Format(cmdText, isFromSO ? "ApplyForSaleOrderDetails" : "SaleInvoiceDetails",  qtyChgs, EscapeSqlValue(siTxID), EscapeSqlValue(Convert.ToString(r["ItemID"])));
+					cmd.CommandText = string.Format(cmdText, isFromSO ? "ApplyForSaleOrderDetails" : "SaleInvoiceDetails",  qtyChgs, EscapeSqlValue(siTxID), EscapeSqlValue(Convert.ToString(r["ItemID", version])));
 					cmd.ExecuteNonQuery();	
 				}
 				ret = true;
@@ -1149,9 +1150,9 @@ WHERE RecordID = @recordID";
 			#region "Editing & Insert New (Effected by costing method)"
 			else
 			{
-				// When an existing document is edited, its previous movements are first reversed
-				// exactly as they are on delete. The code below then rebuilds them from the
-				// current rows. A new record has nothing to reverse.
+				// When an existing document is edited, the previous movements of this table's lines
+				// (by TabOrder) are first reversed exactly as they are on delete. The code below then
+				// rebuilds them from the current rows. A new record has nothing to reverse.
 				if(!IsNewRecord && dataTable.Rows.Count > 0)
 				{
 					List<DataRow> deletedRow = new List<DataRow>();
@@ -1165,6 +1166,7 @@ WHERE RecordID = @recordID";
 					{
 						dvInventoryTransaction = new DataView(inventoryTransactionTable, "ReferenceTransactionID = '" + dataTable.Rows[0]["TransactionID"].ToString() + "'", null, DataViewRowState.CurrentRows);
 					}
+					dvInventoryTransaction.RowFilter += " AND TabOrder = " + (IsSalesCreditNoteDetailsTable ? 1 : 0);
 					if(dvInventoryTransaction != null)
 					{
 						foreach (DataRowView dataRowView in dvInventoryTransaction)
