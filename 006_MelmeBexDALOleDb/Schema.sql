@@ -68,3 +68,118 @@ CREATE TABLE Histories (
 	UserID VARCHAR(20),
 	Description VARCHAR(255)
 );
+
+-- Purchase credit notes
+
+CREATE TABLE PurchaseCreditNotes (
+	PurchaseCreditNoteID INTEGER PRIMARY KEY,
+	TransactionID VARCHAR(50),
+	CreditNoteDate DATETIME,
+	VendorID VARCHAR(30),
+	PurchaseInvoiceTransactionID VARCHAR(50),
+	PurchaseMemo VARCHAR(200),
+	RemitTo VARCHAR(200),
+	ShippingMethodID VARCHAR(30),
+	Freight DOUBLE,
+	Tax DOUBLE,
+	Total DOUBLE,
+	AppliedCreditAmount DOUBLE
+);
+
+CREATE TABLE PurchaseCreditNoteDetails (
+	RecordID INTEGER PRIMARY KEY,
+	TransactionID VARCHAR(50),
+	ItemID VARCHAR(30),
+	Quantity INT,
+	LUC DOUBLE
+);
+
+CREATE TABLE ApplyForPurchaseInvoiceDetails (
+	RecordID INTEGER PRIMARY KEY,
+	TransactionID VARCHAR(50),
+	ItemID VARCHAR(30),
+	BatchNo VARCHAR(50),
+	Returned INT,
+	IsInvoice INT,
+	LUC DOUBLE
+);
+
+CREATE TABLE ApplyForPurchaseOrderDetails (
+	RecordID INTEGER PRIMARY KEY,
+	TransactionID VARCHAR(50),
+	ItemID VARCHAR(30),
+	Received INT,
+	Returned INT
+);
+
+CREATE TABLE PurchaseInvoices (
+	TransactionID VARCHAR(50) NOT NULL PRIMARY KEY,
+	Total DOUBLE,
+	Paid DOUBLE,
+	CreditNoteAmount DOUBLE,
+	InvoiceStatus INT
+);
+
+CREATE TABLE PurchaseInvoiceDetails (
+	RecordID INTEGER PRIMARY KEY,
+	TransactionID VARCHAR(50),
+	ItemID VARCHAR(30),
+	Returned INT
+);
+
+CREATE TABLE Items (
+	ItemID VARCHAR(30) NOT NULL PRIMARY KEY,
+	QtyOnHand INT,
+	QtyAvailable INT,
+	CostingMethod INT,
+	AvgCost DOUBLE,
+	LUC DOUBLE
+);
+
+CREATE TABLE Inventory (
+	BatchNo VARCHAR(50) NOT NULL PRIMARY KEY,
+	Qty INT
+);
+
+CREATE TABLE InventoryCost (
+	RecordID INTEGER PRIMARY KEY,
+	BatchNo VARCHAR(50),
+	ItemID VARCHAR(50),
+	QtyIn INT,
+	QtyOut INT,
+	Cost DOUBLE,
+	AdjustmentNo VARCHAR(50),
+	ExpiryDate DATETIME,
+	CreatedDate DATETIME,
+	CreatedBy VARCHAR(50),
+	RelatedRecordID INT,
+	PurchaseInvoiceTransactionID VARCHAR(50),
+	PurchaseCreditNoteTransactionID VARCHAR(50)
+);
+
+CREATE TABLE InventoryTransactions (
+	RecordID INTEGER PRIMARY KEY,
+	BatchNo VARCHAR(50),
+	ReferenceTransactionID VARCHAR(50),
+	Qty INT,
+	Cost DOUBLE,
+	CreatedDate DATETIME,
+	CreatedBy VARCHAR(50),
+	TransactionType INT,
+	ItemID VARCHAR(30),
+	ReferenceInventoryCostRecordID INT,
+	RelatedRecordID INT,
+	TabOrder INT,
+	RecordOrder INT
+);
+
+CREATE TABLE StockInBarcodes (
+	RecordID INTEGER PRIMARY KEY,
+	BarcodeID VARCHAR(50),
+	BoxID VARCHAR(50)
+);
+
+CREATE TABLE IMEIList (
+	RecordID INTEGER PRIMARY KEY,
+	TransactionID VARCHAR(50)
+);
