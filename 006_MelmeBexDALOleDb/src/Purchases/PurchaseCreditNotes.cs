@@ -228,6 +228,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
                 cmd.UpdateCommand = updateCommand;
                 cmd.DeleteCommand = deleteCommand;
                 cmd.InsertCommand = insertCommand;
+                cmd.AcceptChangesDuringUpdate = false;
 
                 // The master row is written first. The detail tables saved later in this
                 // transaction refer to its TransactionID.
@@ -859,7 +860,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
                     distCommand5.Parameters.Add(QueryHelper.CreateInputStringParam("@transactionid", "TransactionID", 50, DataRowVersion.Current));
                     distCommand5.Parameters["@itemid"].Value = row["ItemID"].ToString();
                     distCommand5.Parameters["@transactionid"].Value = pcnID;
-                    int.TryParse(distCommand5.ExecuteScalar().ToString(), out purreturned);
+                    int.TryParse(Convert.ToString(distCommand5.ExecuteScalar()), out purreturned);
 
                     distCommand6.CommandText = "UPDATE PurchaseInvoiceDetails SET Returned = @returned WHERE ItemID = @itemid AND TransactionID = @transactionid";
                     distCommand6.Parameters.Clear();
@@ -898,7 +899,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
                         distCommand5.Parameters.Add(QueryHelper.CreateInputStringParam("@transactionid", "TransactionID", 50, DataRowVersion.Current));
                         distCommand5.Parameters["@itemid"].Value = row["ItemID"].ToString();
                         distCommand5.Parameters["@transactionid"].Value = pcnID;
-                        int.TryParse(distCommand5.ExecuteScalar().ToString(), out purreturned);
+                        int.TryParse(Convert.ToString(distCommand5.ExecuteScalar()), out purreturned);
 
                         distCommand8.CommandText = "UPDATE ApplyForPurchaseOrderDetails SET Returned = @returned WHERE ItemID = @itemid AND TransactionID = @transactionid";
                         distCommand8.Parameters.Clear();
