@@ -88,7 +88,8 @@ CREATE TABLE TransactSettings (
 );
 
 CREATE TABLE StockInBarcodes (
-	BarcodeID VARCHAR(50) NOT NULL PRIMARY KEY,
+	RecordID INTEGER PRIMARY KEY,
+	BarcodeID VARCHAR(50),
 	BoxID VARCHAR(50)
 );
 
@@ -289,13 +290,22 @@ CREATE TABLE PurchaseInvoices (
 CREATE TABLE PurchaseCreditNotes (
 	PurchaseCreditNoteID INTEGER PRIMARY KEY,
 	TransactionID VARCHAR(50),
+	CreditNoteDate DATETIME,
+	VendorID VARCHAR(30),
+	PurchaseInvoiceTransactionID VARCHAR(50),
+	PurchaseMemo VARCHAR(200),
+	RemitTo VARCHAR(200),
+	ShippingMethodID VARCHAR(30),
+	Freight DOUBLE,
+	Tax DOUBLE,
+	Total DOUBLE,
+	AppliedCreditAmount DOUBLE,
 	AmountUsed DOUBLE,
 	IsPaid INT
 );
 
 CREATE TABLE Inventory (
-	RecordID INTEGER PRIMARY KEY,
-	BatchNo VARCHAR(50),
+	BatchNo VARCHAR(50) NOT NULL PRIMARY KEY,
 	Qty INT
 );
 
@@ -313,7 +323,9 @@ CREATE TABLE InventoryCost (
 	PaymentTransactionID VARCHAR(50),
 	RelatedRecordID INT,
 	SaleCreditNoteTransactionID VARCHAR(50),
-	SaleInvoiceTransactionID VARCHAR(50)
+	SaleInvoiceTransactionID VARCHAR(50),
+	PurchaseInvoiceTransactionID VARCHAR(50),
+	PurchaseCreditNoteTransactionID VARCHAR(50)
 );
 
 CREATE TABLE InventoryTransactions (
@@ -384,4 +396,39 @@ CREATE TABLE IMEIList (
 	BarcodeID VARCHAR(50) NOT NULL,
 	TransactionID VARCHAR(50) NOT NULL,
 	PRIMARY KEY (BarcodeID, TransactionID)
+);
+
+-- Purchase credit notes
+
+CREATE TABLE PurchaseCreditNoteDetails (
+	RecordID INTEGER PRIMARY KEY,
+	TransactionID VARCHAR(50),
+	ItemID VARCHAR(30),
+	Quantity INT,
+	LUC DOUBLE
+);
+
+CREATE TABLE ApplyForPurchaseInvoiceDetails (
+	RecordID INTEGER PRIMARY KEY,
+	TransactionID VARCHAR(50),
+	ItemID VARCHAR(30),
+	BatchNo VARCHAR(50),
+	Returned INT,
+	IsInvoice INT,
+	LUC DOUBLE
+);
+
+CREATE TABLE ApplyForPurchaseOrderDetails (
+	RecordID INTEGER PRIMARY KEY,
+	TransactionID VARCHAR(50),
+	ItemID VARCHAR(30),
+	Received INT,
+	Returned INT
+);
+
+CREATE TABLE PurchaseInvoiceDetails (
+	RecordID INTEGER PRIMARY KEY,
+	TransactionID VARCHAR(50),
+	ItemID VARCHAR(30),
+	Returned INT
 );
