@@ -87,6 +87,23 @@ CREATE TABLE TransactSettings (
 	Visible BIT
 );
 
+-- One row per TransactionType code, its prefix the code itself: StartingNumber 1 and counter 0
+-- make the first number <code>000001.
+INSERT INTO TransactSettings (TransactType, NoPrefix, StartingNumber, LastSavedCounter, Visible) VALUES
+	('SI', 'SI', 1, 0, 1),
+	('SO', 'SO', 1, 0, 1),
+	('SQ', 'SQ', 1, 0, 1),
+	('SCN', 'SCN', 1, 0, 1),
+	('SR', 'SR', 1, 0, 1),
+	('PI', 'PI', 1, 0, 1),
+	('PO', 'PO', 1, 0, 1),
+	('PCN', 'PCN', 1, 0, 1),
+	('PP', 'PP', 1, 0, 1),
+	('BC', 'BC', 1, 0, 1),
+	('IB', 'IB', 1, 0, 1),
+	('ADJ', 'ADJ', 1, 0, 1),
+	('BU', 'BU', 1, 0, 1);
+
 CREATE TABLE StockInBarcodes (
 	RecordID INTEGER PRIMARY KEY,
 	BarcodeID VARCHAR(50),
@@ -157,7 +174,7 @@ CREATE TABLE SaleOrderDetails (
 	ItemID VARCHAR(50),
 	Description VARCHAR(50),
 	Quantity INT,
-	ShippedQty INT,
+	ShippedQty INT DEFAULT 0,
 	UnitPrice DOUBLE,
 	LUC DOUBLE,
 	Amount DOUBLE,
@@ -190,7 +207,7 @@ CREATE TABLE SaleInvoices (
 	RealAmountPaid DOUBLE,
 	CreditAmount DOUBLE,
 	PaymentStatus INT,
-	AppliedCreditAmount DOUBLE
+	AppliedCreditAmount DOUBLE DEFAULT 0
 );
 
 CREATE TABLE SaleInvoiceDetails (
@@ -203,7 +220,7 @@ CREATE TABLE SaleInvoiceDetails (
 	LUC DOUBLE,
 	Amount DOUBLE,
 	Remark VARCHAR(50),
-	Returned INT
+	Returned INT DEFAULT 0
 );
 
 CREATE TABLE Items (

@@ -25,32 +25,33 @@ namespace Tests
 			return (int)Value("SELECT Status FROM TransactNumbers WHERE TransactNo = '" + no + "'");
 		}
 
-		void AddSettings(string type, string prefix, int start, bool visible)
+		static DataRow Row(DataTable table, string type)
+		{
+			return table.Rows.Cast<DataRow>().FirstOrDefault(r => (string)r["TransactType"] == type) ?? table.Rows.Add(type);
+		}
+
+		void SetSettings(string type, string prefix, int start, bool visible)
 		{
 			DataTable table = settings.GetAll();
-			table.Rows.Add(type, prefix, start, 0, visible);
+			Row(table, type).ItemArray = new object[] { type, prefix, start, 0, visible };
 			settings.Update(table);
 		}
 
 		[Fact]
-		public void SalesOrderNumbersAfterSettingPrefixAreTwoDistinctNumbersWithThatPrefix()
+		public void EveryTypeNumbersFromItsCodeOnANewDatabaseAndSalesOrdersTakeTwoDistinctNumbers()
 		{
-			AddSettings("SO", "X", 0, true);
-			Assert.Equal("X000001", Gen.GetNextNo("SO"));
-			DataTable table = settings.GetAll();
-			table.Rows[0]["NoPrefix"] = "SO";
-			settings.Update(table);
-
-			string first = Gen.GetNextNo(TransactionType.SALE_ORDER);
-			string second = Gen.GetNextNo(TransactionType.SALE_ORDER);
-			Assert.Equal("SO000001", first);
-			Assert.Equal("SO000002", second);
+			foreach (var field in typeof(TransactionType).GetFields())
+			{
+				string code = (string)field.GetValue(null);
+				Assert.Equal(code + "000001", Gen.GetNextNo(code));
+			}
+			Assert.Equal("SO000002", Gen.GetNextNo(TransactionType.SALE_ORDER));
+			Assert.Equal("SO000003", Gen.GetNextNo(TransactionType.SALE_ORDER));
 		}
 
 		[Fact]
 		public void GetNextNoRefillsFiftyReservesAndHandsOutOldestFreeFirst()
 		{
-			AddSettings("SO", "SO", 0, true);
 			Assert.Equal(50, Gen.GetPoolSize());
 			string no = Gen.GetNextNo("SO");
 			Assert.Equal(50, (int)Value("SELECT COUNT(*) FROM TransactNumbers WHERE TransactType = 'SO'"));
@@ -70,7 +71,7 @@ namespace Tests
 		public void NumbersTakeHashWithoutSettingsRowAndOffsetByStartingNumber()
 		{
 			Assert.Equal("#000001", Gen.GetNextNo("XX"));
-			AddSettings("SI", "INV", 1000, true);
+			SetSettings("SI", "INV", 1000, true);
 			Assert.Equal("INV001000", Gen.GetNextNo("SI"));
 			Assert.Equal("INV001001", Gen.GetNextNo("SI"));
 		}
@@ -78,7 +79,6 @@ namespace Tests
 		[Fact]
 		public void CommitedNoMarksCommittedAndTellsWhetherARowChanged()
 		{
-			AddSettings("SO", "SO", 0, true);
 			string no = Gen.GetNextNo("SO");
 			Assert.True(Gen.CommitedNo("SO", no));
 			Assert.Equal(2, Status(no));
@@ -89,7 +89,6 @@ namespace Tests
 		[Fact]
 		public void CancelNoFreesAReservedNumberOfThatTypeOnly()
 		{
-			AddSettings("SO", "SO", 0, true);
 			string no = Gen.GetNextNo("SO");
 			Gen.CancelNo("SI", no);
 			Assert.Equal(1, Status(no));
@@ -106,7 +105,6 @@ namespace Tests
 		[Fact]
 		public void CommitReturnsReservationsHeldTwoHoursOrMoreToThePool()
 		{
-			AddSettings("SO", "SO", 0, true);
 			string old = Gen.GetNextNo("SO"), recent = Gen.GetNextNo("SO"), kept = Gen.GetNextNo("SO");
 			string format = "yyyy-MM-dd HH:mm:ss";
 			data.QueryExecutor.Execute("UPDATE TransactNumbers SET LastUpdated = '" + DateTime.Now.AddHours(-3).ToString(format) + "' WHERE TransactNo = '" + old + "'");
@@ -120,7 +118,6 @@ namespace Tests
 		[Fact]
 		public void ReinitializeIDPoolAddsTheCountInOneTransaction()
 		{
-			AddSettings("PO", "PO", 0, true);
 			Gen.ReinitializeIDPool("PO", 3);
 			Assert.Equal("PO000003", Value("SELECT MAX(TransactNo) FROM TransactNumbers WHERE TransactType = 'PO'"));
 			Assert.Equal(3, (int)Value("SELECT COUNT(*) FROM TransactNumbers"));
@@ -128,13 +125,12 @@ namespace Tests
 			data.QueryExecutor.Execute("CREATE TRIGGER Fail BEFORE INSERT ON TransactNumbers WHEN NEW.TransactID = 6 BEGIN SELECT RAISE(ABORT, 'full'); END");
 			Assert.ThrowsAny<Exception>(() => Gen.ReinitializeIDPool("PO", 5));
 			Assert.Equal(3, (int)Value("SELECT COUNT(*) FROM TransactNumbers"));
-			Assert.Equal(3, (int)Value("SELECT LastSavedCounter FROM TransactSettings"));
+			Assert.Equal(3, (int)Value("SELECT LastSavedCounter FROM TransactSettings WHERE TransactType = 'PO'"));
 		}
 
 		[Fact]
 		public void DeleteTransactionNumberByTransactionIDRemovesTheNumber()
 		{
-			AddSettings("SO", "SO", 0, true);
 			Gen.ReinitializeIDPool("SO", 2);
 			Assert.True(Gen.DeleteTransactionNumberByTransactionID("SO000001"));
 			Assert.Equal("SO000002", Value("SELECT TransactNo FROM TransactNumbers"));
@@ -144,17 +140,17 @@ namespace Tests
 		[Fact]
 		public void GetAllAndGetAllVisibleReadTheSettings()
 		{
-			AddSettings("SO", "SO", 0, true);
-			AddSettings("BC", "BX", 0, false);
-			Assert.Equal(2, settings.GetAll().Rows.Count);
-			DataTable visible = settings.GetAllVisible();
-			Assert.Equal("SO", Assert.Single(visible.Rows.Cast<DataRow>())["TransactType"]);
+			SetSettings("BC", "BX", 0, false);
+			Assert.Equal(13, settings.GetAll().Rows.Count);
+			var visible = settings.GetAllVisible().Rows.Cast<DataRow>().Select(r => r["TransactType"]).ToList();
+			Assert.Equal(12, visible.Count);
+			Assert.DoesNotContain("BC", visible);
 		}
 
 		[Fact]
 		public void GetTransactionNumberPrefixReadsThePrefixAndThrowsWithoutRow()
 		{
-			AddSettings("O'K", "OK", 0, true);
+			SetSettings("O'K", "OK", 0, true);
 			Assert.Equal("OK", settings.GetTransactionNumberPrefix("O'K"));
 			Assert.Throws<NullReferenceException>(() => settings.GetTransactionNumberPrefix("XX"));
 		}
@@ -180,15 +176,13 @@ namespace Tests
 		[Fact]
 		public void UpdateResetsCounterAndDeletesUnusedNumbersOfChangedTypesOnly()
 		{
-			AddSettings("SO", "SO", 0, true);
-			AddSettings("SI", "SI", 0, true);
 			string reserved = Gen.GetNextNo("SO");
 			Gen.CommitedNo("SO", Gen.GetNextNo("SO"));
 			Gen.GetNextNo("SI");
 
 			DataTable table = settings.GetAll();
-			table.Rows[0]["StartingNumber"] = 500;
-			table.Rows[1]["Visible"] = false;
+			Row(table, "SO")["StartingNumber"] = 500;
+			Row(table, "SI")["Visible"] = false;
 			settings.Update(table);
 
 			Assert.Equal(1, (int)Value("SELECT COUNT(*) FROM TransactNumbers WHERE TransactType = 'SO'"));

@@ -125,6 +125,37 @@ namespace Tests
 		}
 
 		[Fact]
+		public void InvoiceLineSavedWithoutFromSaleOrderIsReturnedToTheInvoiceOnDelete()
+		{
+			Invoice();
+			string before = Dump();
+			Save(Note("CN1", 30, DateTime.Today), InvoiceLines("CN1", "A", 3, DBNull.Value), null, true);
+			Assert.Equal(3, Value("SELECT Returned FROM SaleInvoiceDetails"));
+
+			Delete("CN1");
+			Assert.Equal(before, Dump());
+		}
+
+		[Fact]
+		public void LineOnTheNoteMovedToAnotherItemMovesItsReturnAndDeleteGivesItBack()
+		{
+			Invoice();
+			string items = string.Join("|", Sql("SELECT QtyOnHand, QtyAvailable FROM Items ORDER BY ItemID").Rows.Cast<DataRow>().SelectMany(r => r.ItemArray));
+			DataRow note = Note("CN1", 0, DateTime.Today);
+			DataTable lines = Notes.GetApplyToSalesDetails("none");
+			lines.Rows.Add(null, "CN1", "A", 1, null, 0, null);
+			Save(note, null, lines, true);
+
+			lines = Notes.GetApplyToSalesDetails("CN1");
+			lines.Rows[0]["ItemID"] = "L";
+			Save(note, null, lines, false);
+			Assert.Equal("5|5|6|6", string.Join("|", Sql("SELECT QtyOnHand, QtyAvailable FROM Items ORDER BY ItemID").Rows.Cast<DataRow>().SelectMany(r => r.ItemArray)));
+
+			Delete("CN1");
+			Assert.Equal(items, string.Join("|", Sql("SELECT QtyOnHand, QtyAvailable FROM Items ORDER BY ItemID").Rows.Cast<DataRow>().SelectMany(r => r.ItemArray)));
+		}
+
+		[Fact]
 		public void LinesOnTheNoteItselfStockIntoTheDefaultBatchAndDeleteTakesThemOut()
 		{
 			Invoice();

@@ -12,8 +12,7 @@ namespace Tests
 		// Item A has 12 on hand, 20 available and 3 on sales orders, as in the comments' examples.
 		public SalesTests()
 		{
-			Sql("INSERT INTO TransactSettings (TransactType, NoPrefix, StartingNumber, LastSavedCounter) VALUES ('SO', 'SO', 0, 0), ('SI', 'SI', 0, 0);" +
-				"INSERT INTO Items (ItemID, QtyOnHand, QtyAvailable, QtyOnSO) VALUES ('A', 12, 20, 3), ('B', 10, 10, 0)");
+			Sql("INSERT INTO Items (ItemID, QtyOnHand, QtyAvailable, QtyOnSO) VALUES ('A', 12, 20, 3), ('B', 10, 10, 0)");
 		}
 
 		DataTable Sql(string sql) { return data.QueryExecutor.Execute(sql); }
@@ -133,6 +132,19 @@ namespace Tests
 		}
 
 		[Fact]
+		public void OrderMadeFromAQuoteStaysOpenWhenOnlyOneLineIsShipped()
+		{
+			SaveQuote("Q1", "C1", new DateTime(2024, 5, 3), "A", 5, "B", 2, "A", 1);
+			Assert.True(data.SalesQuotes.ConvertToOrder("Q1"));
+
+			DataTable orders = data.SalesOrders.GetByCustomerID("C1");
+			DataTable details = data.SalesOrders.GetDetails("SO000001");
+			details.Rows[0]["ShippedQty"] = 5;
+			Assert.True(data.SalesOrders.Update(orders.Rows[0], orders, details));
+			Assert.Equal(0, data.SalesOrders.GetByCustomerID("C1").Rows[0]["CloseSO"]);
+		}
+
+		[Fact]
 		public void ConvertToInvoiceCopiesQuoteAndLinesUnderNewNumberAndTakesStockOff()
 		{
 			SaveQuote("Q1", "C1", new DateTime(2024, 5, 3), "A", 5, "B", 2);
@@ -144,6 +156,8 @@ namespace Tests
 			Assert.Equal("C1", invoice["CustomerID"]);
 			Assert.Equal(70.0, invoice["GrandTotal"]);
 			Assert.Equal(70.0, invoice["NetDueAmount"]);
+			Assert.Equal(0.0, invoice["AppliedCreditAmount"]);
+			Assert.Equal(0, Convert.ToInt32(Value("SELECT SUM(Returned) FROM SaleInvoiceDetails")));
 			Assert.Equal(2L, Convert.ToInt64(Value("SELECT COUNT(*) FROM SaleInvoiceDetails WHERE TransactionID = 'SI000001'")));
 			Assert.Equal(2, data.SalesQuotes.GetByCustomerID("C1").Rows[0]["ConvertedID"]);
 			Assert.Equal("7/15/3", Item("A"));

@@ -145,6 +145,11 @@ namespace Tests
 			Assert.Equal("ayse", data.Users.GetAllUsers().Rows.Cast<DataRow>().Single()["UserID"]);
 			Assert.Equal("Sales", data.Users.GetUserPermissions("ayse").Rows.Cast<DataRow>().Single()["ModuleName"]);
 
+			// The same tables save again without inserting the saved permission twice.
+			permissions.Rows.Add("ayse", "Stock");
+			Assert.True(data.Users.UpdateUsers(users, permissions));
+			Assert.Equal(2, data.Users.GetUserPermissions("ayse").Rows.Count);
+
 			DataTable info = data.Users.GetUserInfo("ayse");
 			info.Rows[0]["UserPassword"] = "2";
 			Assert.True(data.Users.UpdateUserInfo(info));

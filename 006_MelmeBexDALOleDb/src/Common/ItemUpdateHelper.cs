@@ -177,16 +177,16 @@ namespace MelmeBex.DAL.OleDb.Common
                             {
                                 int qtyPrv = 0;
                                 if (row.HasVersion(DataRowVersion.Original) && row[qtyColName, DataRowVersion.Original] != DBNull.Value)
-                                    qtyPrv = -Convert.ToInt32(row[qtyColName, DataRowVersion.Original]);
+                                    qtyPrv = Convert.ToInt32(row[qtyColName, DataRowVersion.Original]);
 
-                                // The sign is already flipped by the negation above, so a return
-                                // is undone on the old item here and then applied to the new item.
+                                // The SQL subtracts, so the old return is taken off the old item
+                                // here and the new return, negated, is added to the new item.
                                 SetQuantityParameters(cmd, qtyPrv, row["ItemID", DataRowVersion.Original].ToString());
                                 cmd.ExecuteNonQuery();
 
                                 int qtyNew = 0;
                                 if (row[qtyColName, DataRowVersion.Current] != DBNull.Value)
-                                    qtyNew = Convert.ToInt32(row[qtyColName, DataRowVersion.Current]);
+                                    qtyNew = -Convert.ToInt32(row[qtyColName, DataRowVersion.Current]);
 
                                 SetQuantityParameters(cmd, qtyNew, row["ItemID", DataRowVersion.Current].ToString());
                                 cmd.ExecuteNonQuery();

@@ -227,11 +227,11 @@ namespace MelmeBex.DAL.OleDb.Sales
 
 					// FromSaleOrder picks the table that holds the line, with the same rule as
 					// UpdateSaleInvoiceDetails.
-					if(r["FromSaleOrder", DataRowVersion.Original] != null && Convert.ToInt32(r["FromSaleOrder", DataRowVersion.Original]) == 1)
+					if(r["FromSaleOrder", DataRowVersion.Original] != System.DBNull.Value && Convert.ToInt32(r["FromSaleOrder", DataRowVersion.Original]) == 1)
 					{
 						cmd.CommandText = string.Format(comd1, retQty, EscapeSqlValue(siTxID), EscapeSqlValue(Convert.ToString(r["ItemID", DataRowVersion.Original])));
 					}
-					else if(r["FromSaleOrder", DataRowVersion.Original] != null && Convert.ToInt32(r["FromSaleOrder", DataRowVersion.Original]) == 0)
+					else
 					{
 						cmd.CommandText = string.Format(comd2, retQty, EscapeSqlValue(siTxID), EscapeSqlValue(Convert.ToString(r["ItemID", DataRowVersion.Original])));
 					}

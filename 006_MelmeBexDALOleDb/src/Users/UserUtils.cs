@@ -49,6 +49,7 @@ namespace MelmeBex.DAL.OleDb.Users
                     // Accepting changes only after both updates succeed keeps the row states
                     // pending if an update throws, so the same table can be saved again.
                     dataTable.AcceptChanges();
+                    if (permissionsDataTable != null) permissionsDataTable.AcceptChanges();
                     transaction.Commit();
 
                     success = true;
