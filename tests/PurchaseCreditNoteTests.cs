@@ -130,6 +130,27 @@ namespace Tests
 		}
 
 		[Fact]
+		public void LinesAfterARemovedLineAreStillReversedWhenTheNoteIsDeleted()
+		{
+			data.QueryExecutor.Execute(Seed);
+			string before = Stock();
+			DataTable master = Master("PCN1", 20);
+			DataTable details = Notes.GetDetails("none");
+			details.Rows.Add(null, "PCN1", "A", 1);
+			details.Rows.Add(null, "PCN1", "B", 2);
+			Assert.True(Notes.Update(master, details, Notes.GetTableApplyForPurchaseInvoiceDetails("none"), null, null, null, "PCN1", true, "u1", master.Rows[0]));
+
+			master = Notes.GetByTransactionID("PCN1");
+			details = Notes.GetDetails("PCN1");
+			details.Rows[0].Delete();
+			Assert.True(Notes.Update(master, details, Notes.GetTableApplyForPurchaseInvoiceDetails("PCN1"), null, null, null, "PCN1", false, "u1", master.Rows[0]));
+			Assert.Equal("[Default]B|-2|1|0", All("SELECT BatchNo, Qty, TabOrder, RecordOrder FROM InventoryTransactions WHERE TransactionType = 1"));
+
+			Assert.True(Notes.UpdateAfterDelete(data, master, "PCN1", "PI1", 20, "u1", master.Rows[0]));
+			Assert.Equal(before, Stock());
+		}
+
+		[Fact]
 		public void FailedSaveRollsEverythingBackAndKeepsTheNoteToSaveAgain()
 		{
 			data.QueryExecutor.Execute(Seed);
@@ -170,23 +191,24 @@ namespace Tests
 		}
 
 		[Fact]
-		public void UpdateWithInvoiceTablesTakesReducedReturnsOffItemsAndReplacesTheInvoiceCredit()
+		public void UpdateWithInvoiceTablesMovesItemsByTheChangedQuantitiesAndAddsToTheInvoiceCredit()
 		{
-			data.QueryExecutor.Execute(Seed);
+			data.QueryExecutor.Execute(Seed + "UPDATE PurchaseInvoices SET CreditNoteAmount = 10;");
 			DataTable master = Master("N1", 40);
 			DataTable pi = Notes.GetTableApplyForPurchaseInvoiceDetails("none");
 			pi.Rows.Add(null, "N1", "A", "B1", 3, 0);
 			DataTable details = Notes.GetDetails("none");
 			details.Rows.Add(null, "N1", "B", 2);
+			details.Rows.Add(null, "N1", "D", 4);
 			DataTable po = data.QueryExecutor.Execute("SELECT * FROM ApplyForPurchaseOrderDetails");
 			DataTable direct = data.QueryExecutor.Execute("SELECT * FROM PurchaseInvoiceDetails");
 			direct.Rows[0]["Returned"] = 3;
 			Assert.True(Notes.Update(master, details, pi, po, direct, true));
-			Assert.Equal("A|7|7;B|8|8;D|10|10", All("SELECT ItemID, QtyOnHand, QtyAvailable FROM Items ORDER BY ItemID"));
-			Assert.Equal("40/3;2/A|3/B|2", All("SELECT CreditNoteAmount FROM PurchaseInvoices") + "/" + All("SELECT Returned FROM PurchaseInvoiceDetails") +
+			Assert.Equal("A|7|7;B|8|8;D|6|6", All("SELECT ItemID, QtyOnHand, QtyAvailable FROM Items ORDER BY ItemID"));
+			Assert.Equal("50/3;2/A|3/B|2;D|4", All("SELECT CreditNoteAmount FROM PurchaseInvoices") + "/" + All("SELECT Returned FROM PurchaseInvoiceDetails") +
 				"/" + All("SELECT ItemID, Returned FROM ApplyForPurchaseInvoiceDetails") + "/" + All("SELECT ItemID, Quantity FROM PurchaseCreditNoteDetails"));
 
-			// Returned 3 to 1 takes 2 more off; Quantity 2 to 5 is an increase and is skipped.
+			// Returned 3 to 1 puts 2 back; Quantity 2 to 5 takes 3 more off and 4 to 1 puts 3 back.
 			data.QueryExecutor.Execute("UPDATE PurchaseInvoices SET CreditNoteAmount = 100");
 			master = Notes.GetByTransactionID("N1");
 			master.Rows[0]["Total"] = 55;
@@ -194,9 +216,10 @@ namespace Tests
 			pi.Rows[0]["Returned"] = 1;
 			details = Notes.GetDetails("N1");
 			details.Rows[0]["Quantity"] = 5;
+			details.Rows[1]["Quantity"] = 1;
 			Assert.True(Notes.Update(master, details, pi, po, direct, false));
-			Assert.Equal("A|5|5;B|8|8;D|10|10", All("SELECT ItemID, QtyOnHand, QtyAvailable FROM Items ORDER BY ItemID"));
-			Assert.Equal("115/55/A|1/B|5", All("SELECT CreditNoteAmount FROM PurchaseInvoices") + "/" + All("SELECT Total FROM PurchaseCreditNotes") +
+			Assert.Equal("A|9|9;B|5|5;D|9|9", All("SELECT ItemID, QtyOnHand, QtyAvailable FROM Items ORDER BY ItemID"));
+			Assert.Equal("115/55/A|1/B|5;D|1", All("SELECT CreditNoteAmount FROM PurchaseInvoices") + "/" + All("SELECT Total FROM PurchaseCreditNotes") +
 				"/" + All("SELECT ItemID, Returned FROM ApplyForPurchaseInvoiceDetails") + "/" + All("SELECT ItemID, Quantity FROM PurchaseCreditNoteDetails"));
 		}
 

@@ -78,6 +78,14 @@ namespace Tests
 			Assert.Equal("19 9", Row("SELECT QtyAvailable, QtyOnPO FROM Items"));
 			int id = (int)master.Rows[0]["PurchaseOrderID"];
 			Assert.Equal("rush", data.PurchaseOrders.GetByOrderID(id).Rows[0]["PurchaseMemo"]);
+
+			// A line moved to another item: the old item loses its 2, the new item gains its 5.
+			Exec("INSERT INTO Items (ItemID, QtyOnHand, QtyAvailable, QtyOnPO) VALUES ('I2', 0, 7, 0)");
+			lines.Rows[1]["ItemID"] = "I2";
+			lines.Rows[1]["Quantity"] = 5;
+			Assert.True(data.PurchaseOrders.Update(master, lines, false));
+			Assert.Equal("17 7", Row("SELECT QtyAvailable, QtyOnPO FROM Items WHERE ItemID = 'I1'"));
+			Assert.Equal("12 5", Row("SELECT QtyAvailable, QtyOnPO FROM Items WHERE ItemID = 'I2'"));
 		}
 
 		[Fact]

@@ -240,14 +240,16 @@ namespace MelmeBex.DAL.OleDb.Common
                             cmd.ExecuteNonQuery();
                             break;
                         case DataRowState.Modified:
-                            // On an item change the same delta is applied to both the old and the
-                            // new item, not the full quantities as in the sales path.
+                            // On an item change the old item loses its whole old quantity and the
+                            // new item gains its whole new quantity, as in the sales path; the
+                            // delta applies only when the item is unchanged.
                             if (!(row["ItemID", DataRowVersion.Original].ToString().Equals(row["ItemID", DataRowVersion.Current].ToString())))
                             {
 
-                                SetQuantityParameters(cmd, delta, row["ItemID", DataRowVersion.Original].ToString());
+                                SetQuantityParameters(cmd, -Convert.ToDouble(row[qtyColumnName, DataRowVersion.Original]), row["ItemID", DataRowVersion.Original].ToString());
                                 cmd.ExecuteNonQuery();
 
+                                delta = Convert.ToDouble(row[qtyColumnName, DataRowVersion.Current]);
                             }
                             SetQuantityParameters(cmd, delta, row["ItemID", DataRowVersion.Current].ToString());
                             cmd.ExecuteNonQuery();

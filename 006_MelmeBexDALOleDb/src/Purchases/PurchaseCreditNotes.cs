@@ -436,10 +436,9 @@ namespace MelmeBex.DAL.OleDb.Purchases
                 int oldQtyOnHand = 0;
                 int oldQtyAvail = 0;
 
-                // For each invoice line, the reduction in Returned is taken off the item's stock.
-                // A new note uses the full Returned. For example, Returned going from 5 to 3 gives
-                // 2, and on-hand stock drops by 2. An increase gives a negative value and is
-                // skipped.
+                // For each invoice line, the change in Returned (new minus old) is taken off the
+                // item's stock. A new note uses the full Returned. For example, Returned going
+                // from 3 to 1 gives -2, and on-hand stock rises by 2.
                 foreach (DataRow row in detailsInvoiceDataTable.Rows)
                 {
                     int.TryParse(row["Returned", DataRowVersion.Current].ToString(), out returned);
@@ -448,14 +447,14 @@ namespace MelmeBex.DAL.OleDb.Purchases
                     {
                         int.TryParse(row["Returned", DataRowVersion.Original].ToString(), out oldReturned);
 
-                        diffReturned = oldReturned - returned;
+                        diffReturned = returned - oldReturned;
                     }
                     else
                     {
                         diffReturned = returned;
                     }
 
-                    if (diffReturned > 0)
+                    if (diffReturned != 0)
                     {
                         distCommand.CommandText = "SELECT QtyOnHand FROM Items WHERE ItemID = @itemid";
                         distCommand.Parameters.Clear();
@@ -500,17 +499,16 @@ namespace MelmeBex.DAL.OleDb.Purchases
                     {
                         int.TryParse(row["Quantity", DataRowVersion.Original].ToString(), out oldqty);
 
-                        // The same rule applies to direct lines. Only a reduction in Quantity (old
-                        // minus new, greater than 0) changes stock. For a new note, the whole
-                        // Quantity is used.
-                        newqty = oldqty - qtynew;
+                        // The same rule applies to direct lines: the change in Quantity (new minus
+                        // old) is taken off stock. For a new note, the whole Quantity is used.
+                        newqty = qtynew - oldqty;
                     }
                     else
                     {
                         newqty = qtynew;
                     }
 
-                    if (newqty > 0)
+                    if (newqty != 0)
                     {
                         distCommand.CommandText = "SELECT QtyOnHand FROM Items WHERE ItemID = @itemid";
                         distCommand.Parameters.Clear();
@@ -576,13 +574,13 @@ namespace MelmeBex.DAL.OleDb.Purchases
                 if (!IsNew)
                 {
                     // For an edit, the old Total is replaced inside the invoice's running credit
-                    // amount. For example, 100 - 40 + 55 = 115. For a new note, the stored amount
-                    // is replaced by this note's Total alone.
+                    // amount. For example, 100 - 40 + 55 = 115. For a new note, this note's Total
+                    // is added to the stored amount.
                     newcreditnoteAmount = (oldcreditnoteAmount - oldAppliedCreditAmount) + newAppliedCreditAmount;
                 }
                 else
                 {
-                    newcreditnoteAmount = newAppliedCreditAmount;
+                    newcreditnoteAmount = oldcreditnoteAmount + newAppliedCreditAmount;
                 }
 
                 distCommand.CommandText = "UPDATE PurchaseInvoices SET CreditNoteAmount = @creditnoteamount WHERE TransactionID = @transactionid";
@@ -2086,6 +2084,24 @@ namespace MelmeBex.DAL.OleDb.Purchases
                                 }
                             }
                             #endregion
+                            break;
+
+                        case DataRowState.Unchanged:
+                            // A row that moved up because an earlier row was deleted keeps its
+                            // stock-out rows, renumbered to its new position so that they are
+                            // found there later.
+                            if (recordOrder != itemsRecordOrder)
+                            {
+                                string movedRowFilter = string.Format("ReferenceTransactionID = '{0}' AND BatchNo = '{1}' AND TransactionType = '1' AND TabOrder = '{2}' AND RecordOrder = '{3}'",
+                                    masterRow["TransactionID"].ToString(),
+                                    IsPurchaseCreditNoteDetailsTable ? "[Default]" + itemRow["ItemID"].ToString() : itemRow["BatchNo"].ToString(),
+                                    IsPurchaseCreditNoteDetailsTable ? 1 : 0,
+                                    itemsRecordOrder);
+                                foreach (DataRow movedRow in inventoryTransactionsTable.Select(movedRowFilter))
+                                {
+                                    movedRow["RecordOrder"] = recordOrder;
+                                }
+                            }
                             break;
                     }
                 }
