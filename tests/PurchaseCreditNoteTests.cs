@@ -151,6 +151,27 @@ namespace Tests
 		}
 
 		[Fact]
+		public void DirectLineMovedToAnotherItemMovesItsStockOutAndQuantities()
+		{
+			data.QueryExecutor.Execute(Seed);
+			string before = Stock();
+			DataTable master = Master("PCN1", 20);
+			DataTable details = Notes.GetDetails("none");
+			details.Rows.Add(null, "PCN1", "B", 2);
+			Assert.True(Notes.Update(master, details, Notes.GetTableApplyForPurchaseInvoiceDetails("none"), null, null, null, "PCN1", true, "u1", master.Rows[0]));
+
+			master = Notes.GetByTransactionID("PCN1");
+			details = Notes.GetDetails("PCN1");
+			details.Rows[0]["ItemID"] = "D";
+			Assert.True(Notes.Update(master, details, Notes.GetTableApplyForPurchaseInvoiceDetails("PCN1"), null, null, null, "PCN1", false, "u1", master.Rows[0]));
+			Assert.Equal("A|10|10;B|10|10;D|8|8", All("SELECT ItemID, QtyOnHand, QtyAvailable FROM Items ORDER BY ItemID"));
+			Assert.Equal("10/[Default]D|-2", All("SELECT Qty FROM Inventory WHERE BatchNo = '[Default]B'") + "/" + All("SELECT BatchNo, Qty FROM InventoryTransactions WHERE TransactionType = 1"));
+
+			Assert.True(Notes.UpdateAfterDelete(data, master, "PCN1", "PI1", 20, "u1", master.Rows[0]));
+			Assert.Equal(before, Stock());
+		}
+
+		[Fact]
 		public void FailedSaveRollsEverythingBackAndKeepsTheNoteToSaveAgain()
 		{
 			data.QueryExecutor.Execute(Seed);

@@ -435,10 +435,13 @@ namespace MelmeBex.DAL.OleDb.Common
                             cmd.ExecuteNonQuery();
                             break;
                         case DataRowState.Modified:
+                            // On an item change the old item gets its whole old quantity back and
+                            // the new item gives up its whole new quantity.
                             if (!(row["ItemID", DataRowVersion.Original].ToString().Equals(row["ItemID", DataRowVersion.Current].ToString())))
                             {
-                                SetQuantityParameters(cmd, delta, row["ItemID", DataRowVersion.Original].ToString());
+                                SetQuantityParameters(cmd, -Convert.ToDouble(row[qtyColumnName, DataRowVersion.Original]), row["ItemID", DataRowVersion.Original].ToString());
                                 cmd.ExecuteNonQuery();
+                                delta = Convert.ToDouble(row[qtyColumnName, DataRowVersion.Current]);
                             }
                             SetQuantityParameters(cmd, delta, row["ItemID", DataRowVersion.Current].ToString());
                             cmd.ExecuteNonQuery();

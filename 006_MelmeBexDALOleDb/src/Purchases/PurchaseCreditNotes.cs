@@ -1737,7 +1737,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
                                         {
                                             inventoryTransactionsRowFilter = string.Format("ReferenceTransactionID = '{0}' AND BatchNo = '{1}' AND TransactionType = '1' AND TabOrder = '{2}' AND RecordOrder = '{3}'",
                                                 masterRow["TransactionID"].ToString(),
-                                                "[Default]" + item["ItemID"].ToString(),
+                                                "[Default]" + itemRow["ItemID", DataRowVersion.Original].ToString(),
                                                 tabOrder,
                                                 itemsRecordOrder);
                                         }
@@ -1758,7 +1758,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
                                             {
                                                 // Fetch the inventory cost row
                                                 inventoryTransactionsRowFilter = string.Format("BatchNo = '{0}' AND ItemID = '{1}' AND RelatedRecordID = '0' AND PurchaseCreditNoteTransactionID = '{2}'",
-                                                    "[Default]" + item["ItemID"].ToString(),
+                                                    "[Default]" + itemRow["ItemID", DataRowVersion.Original].ToString(),
                                                     itemRow["ItemID", DataRowVersion.Original].ToString(),
                                                     masterRow["TransactionID"].ToString());
                                                 DataView inventoryCostView = new DataView(inventoryCostTable, inventoryTransactionsRowFilter, null, DataViewRowState.CurrentRows);
@@ -1830,7 +1830,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
                                         {
                                             inventoryTransactionsRowFilter = string.Format("ReferenceTransactionID = '{0}' AND BatchNo = '{1}' AND TransactionType = '1' AND TabOrder = '{2}' AND RecordOrder = '{3}'",
                                                 masterRow["TransactionID"].ToString(),
-                                                "[Default]" + item["ItemID"].ToString(),
+                                                "[Default]" + itemRow["ItemID", DataRowVersion.Original].ToString(),
                                                 tabOrder,
                                                 itemsRecordOrder);
                                         }
@@ -1852,7 +1852,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
                                             {
                                                 // Fetch the inventory cost row
                                                 inventoryTransactionsRowFilter = string.Format("BatchNo = '{0}' AND ItemID = '{1}' AND PurchaseCreditNoteTransactionID = '{2}'",
-                                                    "[Default]" + item["ItemID"].ToString(),
+                                                    "[Default]" + itemRow["ItemID", DataRowVersion.Original].ToString(),
                                                     itemRow["ItemID", DataRowVersion.Original].ToString(),
                                                     masterRow["TransactionID"].ToString());
                                                 DataView inventoryCostView = new DataView(inventoryCostTable, inventoryTransactionsRowFilter, null, DataViewRowState.CurrentRows);
