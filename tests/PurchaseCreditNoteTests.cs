@@ -129,6 +129,13 @@ namespace Tests
 			Assert.Equal(before, Stock());
 		}
 
+		/// <summary>Saves PCN1 with direct lines only through the ten-argument Update.</summary>
+		void SaveDirectLines(DataTable master, DataTable details, bool isNew)
+		{
+			DataTable invoiceLines = Notes.GetTableApplyForPurchaseInvoiceDetails(isNew ? "none" : "PCN1");
+			Assert.True(Notes.Update(master, details, invoiceLines, null, null, null, "PCN1", isNew, "u1", master.Rows[0]));
+		}
+
 		[Fact]
 		public void LinesAfterARemovedLineAreStillReversedWhenTheNoteIsDeleted()
 		{
@@ -138,12 +145,12 @@ namespace Tests
 			DataTable details = Notes.GetDetails("none");
 			details.Rows.Add(null, "PCN1", "A", 1);
 			details.Rows.Add(null, "PCN1", "B", 2);
-			Assert.True(Notes.Update(master, details, Notes.GetTableApplyForPurchaseInvoiceDetails("none"), null, null, null, "PCN1", true, "u1", master.Rows[0]));
+			SaveDirectLines(master, details, true);
 
 			master = Notes.GetByTransactionID("PCN1");
 			details = Notes.GetDetails("PCN1");
 			details.Rows[0].Delete();
-			Assert.True(Notes.Update(master, details, Notes.GetTableApplyForPurchaseInvoiceDetails("PCN1"), null, null, null, "PCN1", false, "u1", master.Rows[0]));
+			SaveDirectLines(master, details, false);
 			Assert.Equal("[Default]B|-2|1|0", All("SELECT BatchNo, Qty, TabOrder, RecordOrder FROM InventoryTransactions WHERE TransactionType = 1"));
 
 			Assert.True(Notes.UpdateAfterDelete(data, master, "PCN1", "PI1", 20, "u1", master.Rows[0]));
@@ -158,12 +165,12 @@ namespace Tests
 			DataTable master = Master("PCN1", 20);
 			DataTable details = Notes.GetDetails("none");
 			details.Rows.Add(null, "PCN1", "B", 2);
-			Assert.True(Notes.Update(master, details, Notes.GetTableApplyForPurchaseInvoiceDetails("none"), null, null, null, "PCN1", true, "u1", master.Rows[0]));
+			SaveDirectLines(master, details, true);
 
 			master = Notes.GetByTransactionID("PCN1");
 			details = Notes.GetDetails("PCN1");
 			details.Rows[0]["ItemID"] = "D";
-			Assert.True(Notes.Update(master, details, Notes.GetTableApplyForPurchaseInvoiceDetails("PCN1"), null, null, null, "PCN1", false, "u1", master.Rows[0]));
+			SaveDirectLines(master, details, false);
 			Assert.Equal("A|10|10;B|10|10;D|8|8", All("SELECT ItemID, QtyOnHand, QtyAvailable FROM Items ORDER BY ItemID"));
 			Assert.Equal("10/[Default]D|-2", All("SELECT Qty FROM Inventory WHERE BatchNo = '[Default]B'") + "/" + All("SELECT BatchNo, Qty FROM InventoryTransactions WHERE TransactionType = 1"));
 
