@@ -89,6 +89,11 @@ namespace Tests
 
 			button.Leave();
 			Assert.True(Changed(both, Paint(button)).IsEmpty);
+
+			// A parent that shrinks may leave the button no height at all; the resize must not fail.
+			button.Height = 0;
+			button.Height = 100;
+			Assert.True(Changed(both, Paint(button)).IsEmpty);
 		}
 
 		[Fact]

@@ -12,6 +12,11 @@ namespace GradientButton
             if (disposing && (components != null)) {
                 components.Dispose();
             }
+            if (disposing) {
+                if (backBrush != null) backBrush.Dispose();
+                headerFont.Dispose();
+                detailsFont.Dispose();
+            }
             base.Dispose(disposing);
         }
 

@@ -76,7 +76,7 @@ namespace GradientButton
         /// <summary>
         /// The gradient runs top to bottom across the client height, from light to dark. It is one
         /// pixel wide and tiles sideways. It depends on the height, so it is rebuilt on every
-        /// resize.
+        /// resize; at zero height it spans one pixel, as the brush needs a non-empty rectangle.
         /// </summary>
         private void ReinitializeBackBrush()
         {
@@ -86,7 +86,7 @@ namespace GradientButton
                 backBrush = null;
             }
             backBrush = new LinearGradientBrush(
-                new Rectangle(0, 0, 1, ClientSize.Height),
+                new Rectangle(0, 0, 1, Math.Max(1, ClientSize.Height)),
                 SystemColors.ControlLight, SystemColors.ControlDark, LinearGradientMode.Vertical);
         }
 

@@ -112,7 +112,7 @@ namespace Zenlavia.Widgets
 			if(Application.RenderWithVisualStyles)
 			{
 				VisualStyles.VisualStyleElement e = null;
-				if(isCollapsed)
+				if(!isCollapsed)
 				{
 					if(isHot)
 					{
@@ -149,7 +149,8 @@ namespace Zenlavia.Widgets
 				f.Alignment = StringAlignment.Near;
 				f.LineAlignment = StringAlignment.Center;
 
-				g.DrawString(text, Font, new SolidBrush(ForeColor), textBounds, f);
+				using(SolidBrush brush = new SolidBrush(ForeColor))
+					g.DrawString(text, Font, brush, textBounds, f);
 			}
 		}
 		
@@ -222,6 +223,8 @@ namespace Zenlavia.Widgets
 				{
 					components.Dispose();
 				}
+				if(backBrush != null)
+					backBrush.Dispose();
 			}
 			base.Dispose( disposing );
 		}
