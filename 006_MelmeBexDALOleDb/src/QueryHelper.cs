@@ -306,9 +306,8 @@ namespace MelmeBex.DAL.OleDb
 		public static DbParameter CreateInputDateTimeParam(string paramName, string srcColumn, DataRowVersion rowVersion)
 		{
 			DbParameter inputParam = ConnectionHelper.CreateParameter();
-			// DbType.Date takes only the date part in some providers, so times within a day may be
-			// dropped on the way to the database.
-			inputParam.DbType = DbType.Date;
+			// OleDbType.Date carries the time of day too; DbType.Date would send the date alone.
+			((OleDbParameter)inputParam).OleDbType = OleDbType.Date;
 			inputParam.Direction = ParameterDirection.Input;
 			inputParam.ParameterName = paramName;			
 			inputParam.SourceColumn = srcColumn;

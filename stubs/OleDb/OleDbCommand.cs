@@ -111,8 +111,13 @@ namespace System.Data.OleDb
 				DbType type = parameter.DbType;
 				if (value is DateTime)
 					value = DateTime.SpecifyKind((DateTime)value, DateTimeKind.Unspecified);
+				// DbType.Date is OLE DB's DBTYPE_DBDATE, which holds the date alone.
 				if (type == DbType.Date)
+				{
 					type = DbType.DateTime;
+					if (value is DateTime)
+						value = ((DateTime)value).Date;
+				}
 				inner.Parameters.Add(new SqliteParameter("@p" + (i + 1), type) { Value = value ?? DBNull.Value });
 			}
 			return inner;
