@@ -178,6 +178,14 @@ namespace Tests
 			Assert.True(data.Printers.Update(table));
 			Assert.Empty(data.Printers.GetByModuleName("Sales").Rows);
 			Assert.Equal("Epson", data.Printers.GetAll().Rows.Cast<DataRow>().Single()["PrinterName"]);
+
+			// A failed save keeps every row pending, so the retry without the duplicate stores the rest.
+			table.Rows.Add("Stock", "HP 3");
+			DataRow duplicate = table.Rows.Add("Invoices", "HP 4");
+			Assert.ThrowsAny<Exception>(() => data.Printers.Update(table));
+			duplicate.Delete();
+			Assert.True(data.Printers.Update(table));
+			Assert.Equal("HP 3", data.Printers.GetByModuleName("Stock").Rows[0]["PrinterName"]);
 		}
 
 		[Fact]

@@ -70,6 +70,7 @@ namespace MelmeBex.DAL.OleDb.Utilities
                 adapter.UpdateCommand = updateCommand;
                 adapter.DeleteCommand = deleteCommand;
                 adapter.InsertCommand = insertCommand;
+                adapter.AcceptChangesDuringUpdate = false;
 
                 // Inserts, updates and deletes all run inside the transaction; any failure goes to
                 // the catch, which rolls back and rethrows.
