@@ -130,7 +130,7 @@ namespace MelmeBex.DAL.OleDb
                     "SELECT TransactID, LastUpdated " +
                     "FROM TransactNumbers " +
                     "WHERE Status = 1";
-                DbDataReader reader = cmd.ExecuteReader();
+                using (DbDataReader reader = cmd.ExecuteReader())
                 while (reader.Read())
                 {
                     object lastUpdatedObj = reader[1];
