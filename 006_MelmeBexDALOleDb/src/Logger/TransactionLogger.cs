@@ -25,7 +25,7 @@ namespace MelmeBex.DAL.OleDb.Logger
 			DbDataAdapter dataAdapter = ConnectionHelper.CreateDataAdapter();
 			DbCommand cmd = ConnectionHelper.CreateCommand();			
 			string commandText = "SELECT * FROM Histories WHERE (HistoryDate >= @fromdate) AND " + 
-				"(HistoryDate <= @todate) ORDER BY HistoryDate DESC";
+				"(HistoryDate < @todate) ORDER BY HistoryDate DESC";
 
 			cmd.Connection = conn;			
 			cmd.CommandText = commandText;
