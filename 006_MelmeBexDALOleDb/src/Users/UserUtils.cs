@@ -46,11 +46,11 @@ namespace MelmeBex.DAL.OleDb.Users
                         QueryHelper.UpdateTable(connection, transaction, permissionsDataTable, "UserPermissions");
                     }
 
-                    // Accepting changes only after both updates succeed keeps the row states
-                    // pending if an update throws, so the same table can be saved again.
+                    transaction.Commit();
+                    // Accepting changes only after the commit keeps the row states pending if an
+                    // update or the commit throws, so the same table can be saved again.
                     dataTable.AcceptChanges();
                     if (permissionsDataTable != null) permissionsDataTable.AcceptChanges();
-                    transaction.Commit();
 
                     success = true;
                 }
