@@ -198,18 +198,27 @@ namespace Tests
 		}
 
 		[Fact]
-		public void FailedSaveLeavesNothingBehind()
+		public void FailedSaveLeavesNothingBehindAndTheSameNoteSavesOnceMended()
 		{
 			Invoice();
 			string before = Dump();
-			// The second line's item is unknown, so no stock moves for it, and its missing Returned
-			// fails the item update after the note, stock and lines are written.
-			DataTable lines = InvoiceLines("CN1", "A", 3, 0, "X", DBNull.Value, 0);
+			// The line on the note itself has an unknown item, so no stock moves for it, and its
+			// missing Quantity fails the last step, after the note, the invoice lines and their
+			// stock are written.
+			DataTable lines = InvoiceLines("CN1", "A", 3, 0);
+			DataTable saleLines = Notes.GetApplyToSalesDetails("none");
+			saleLines.Rows.Add(null, "CN1", "X", DBNull.Value, null, 0, null);
 			DataRow note = Note("CN1", 30, DateTime.Today);
-			Assert.ThrowsAny<Exception>(() => Notes.Update(note, note.Table, lines, null, "u1", true));
+			Assert.ThrowsAny<Exception>(() => Notes.Update(note, note.Table, lines, saleLines, "u1", true));
 			Assert.Equal(before, Dump());
 			Assert.Empty(Notes.GetByTransactionID("CN1").Rows);
 			Assert.Empty(Notes.GetApplyToInvoiceDetails("CN1").Rows);
+
+			saleLines.Rows[0]["Quantity"] = 1;
+			Save(note, lines, saleLines, true);
+			Assert.Equal(30.0, Notes.GetByTransactionID("CN1").Rows[0]["AppliedCreditAmount"]);
+			Assert.Equal("A", Notes.GetApplyToInvoiceDetails("CN1").Rows.Cast<DataRow>().Single()["ItemID"]);
+			Assert.Equal("30|70", string.Join("|", Sql("SELECT AppliedCreditAmount, NetDueAmount FROM SaleInvoices").Rows[0].ItemArray));
 		}
 
 		[Fact]

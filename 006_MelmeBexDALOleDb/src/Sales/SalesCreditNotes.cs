@@ -389,8 +389,8 @@ namespace MelmeBex.DAL.OleDb.Sales
 			}
 			if(isOldRecord)
 			{
-				// Both versions are captured now, because the adapter update below accepts the row
-				// and discards the Original version.
+				// Both versions are captured now, because the row is rebuilt from them below to apply
+				// only the change.
 				double.TryParse(currentMasterRow["AppliedCreditAmount", DataRowVersion.Original].ToString(), out originalAmountApplied);
 				double.TryParse(currentMasterRow["AppliedCreditAmount", DataRowVersion.Current].ToString(), out currentAmountApplied);
 			}
@@ -510,6 +510,7 @@ namespace MelmeBex.DAL.OleDb.Sales
 					adapter.UpdateCommand = updateCommand;
 					adapter.DeleteCommand = deleteCommand;
 					adapter.InsertCommand = insertCommand;
+					adapter.AcceptChangesDuringUpdate = false;
 					// Master rows are written first so that the credit note exists before its
 					// details and stock movements are saved.
 					adapter.Update(masterDataTable);
@@ -549,15 +550,10 @@ namespace MelmeBex.DAL.OleDb.Sales
 						}
 						else
 						{
-							// A new credit note applies its whole amount. SetAdded needs the row
-							// to be Unchanged, which it is after the adapter update.
-							currentMasterRow.SetAdded();
+							// A new credit note applies its whole amount; the row is still Added,
+							// as the master's changes are kept until the commit.
 							UpdateSaleInvoiceTable(connection, Transaction, currentMasterRow, false);
 						}
-
-						// This stays before the commit. If the commit then fails, the rollback
-						// leaves these rows accepted while the database is unchanged.
-						applyToInvoicesDataTable.AcceptChanges();
 					}
 				}
 
@@ -579,7 +575,12 @@ namespace MelmeBex.DAL.OleDb.Sales
 				}
 				
 				Transaction.Commit();
+				// Accepted only now, so a failed save leaves the note and its invoice lines pending.
 				masterDataTable.AcceptChanges();
+				if(applyToInvoicesDataTable != null)
+				{
+					applyToInvoicesDataTable.AcceptChanges();
+				}
 				ret = true;
 			}
 			catch
