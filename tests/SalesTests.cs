@@ -102,11 +102,16 @@ namespace Tests
 		}
 
 		[Fact]
-		public void QuotesUpdateThatFailsOnTheLinesKeepsNoHeader()
+		public void QuotesUpdateThatFailsOnTheLinesKeepsNoHeaderAndLeavesTheChangesPending()
 		{
+			DataTable quotes = data.SalesQuotes.GetByCustomerID("none");
+			quotes.Rows.Add(null, "Q1", DateTime.Today);
+			DataTable details = data.SalesQuotes.GetDetails("none");
+			details.Rows.Add(null, "Q1", "A", "Line", 5);
 			Sql("DROP TABLE SaleQuoteDetails");
-			Assert.ThrowsAny<Exception>(() => SaveQuote("Q1", "C1", DateTime.Today, "A", 5));
-			Assert.Empty(data.SalesQuotes.GetByCustomerID("C1").Rows);
+			Assert.ThrowsAny<Exception>(() => data.SalesQuotes.Update(quotes, details));
+			Assert.Empty(Sql("SELECT * FROM SaleQuotes").Rows);
+			Assert.Equal(DataRowState.Added, quotes.Rows[0].RowState);
 		}
 
 		[Fact]

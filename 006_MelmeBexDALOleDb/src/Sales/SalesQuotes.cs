@@ -116,6 +116,7 @@ namespace MelmeBex.DAL.OleDb.Sales
 					adapter.InsertCommand		= insertCmd;
 					adapter.DeleteCommand		= deleteCmd;
 					adapter.UpdateCommand		= updateCmd;
+					adapter.AcceptChangesDuringUpdate	= false;
 					// Headers are written before details, inside the same transaction, so detail
 					// lines never commit without their header.
 					adapter.Update(masterDataTable);
