@@ -227,10 +227,11 @@ namespace Tests
 			Save(Note("CN1", 0, new DateTime(2024, 3, 1, 10, 0, 0)), null, null, true);
 			Save(Note("CN2", 0, new DateTime(2024, 3, 3, 23, 30, 0)), null, null, true);
 			Save(Note("CN3", 0, new DateTime(2024, 3, 5)), null, null, true);
+			Save(Note("CN4", 0, new DateTime(2024, 3, 4)), null, null, true);
 
 			DataTable found = Notes.GetByDate(new DateTime(2024, 3, 1, 12, 0, 0), new DateTime(2024, 3, 3, 8, 0, 0));
 			Assert.Equal(new object[] { "CN2", "CN1" }, found.Rows.Cast<DataRow>().Select(r => r["TransactionID"]));
-			Assert.Equal(3, Notes.GetByCustomerID("C1").Rows.Count);
+			Assert.Equal(4, Notes.GetByCustomerID("C1").Rows.Count);
 			Assert.Empty(Notes.GetByCustomerID("O'Neil").Rows);
 			Assert.Equal("C1", Notes.GetByTransactionID("CN3").Rows[0]["CustomerID"]);
 		}

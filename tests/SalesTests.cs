@@ -191,11 +191,14 @@ namespace Tests
 		[Fact]
 		public void OrdersGetByDateCustomerOrderIdAndDetails()
 		{
-			SaveOrder("A", 5, 0);
+			DataTable orders = SaveOrder("A", 5, 0);
+			orders.Rows.Add(null, "O2", new DateTime(2024, 5, 4));
+			Assert.True(data.SalesOrders.Update(orders.Rows[1], orders, null));
 
 			DataTable found = data.SalesOrders.GetByDate(new DateTime(2024, 5, 3, 14, 0, 0), new DateTime(2024, 5, 3, 9, 0, 0));
-			Assert.Equal("O1", found.Rows[0]["TransactionID"]);
-			Assert.Empty(data.SalesOrders.GetByDate(new DateTime(2024, 5, 4), new DateTime(2024, 5, 9)).Rows);
+			Assert.Equal("O1", ((DataRow)Assert.Single(found.Rows))["TransactionID"]);
+			found = data.SalesOrders.GetByDate(new DateTime(2024, 5, 4), new DateTime(2024, 5, 9));
+			Assert.Equal("O2", ((DataRow)Assert.Single(found.Rows))["TransactionID"]);
 			int orderID = (int)data.SalesOrders.GetByCustomerID("C1").Rows[0]["SaleOrderID"];
 			Assert.Equal("O1", data.SalesOrders.GetByOrderID(orderID).Rows[0]["TransactionID"]);
 			Assert.Equal("A", data.SalesOrders.GetDetails("O1").Rows[0]["ItemID"]);

@@ -65,7 +65,7 @@ namespace MelmeBex.DAL.OleDb.Sales
 
             DbCommand cnd = ConnectionHelper.CreateCommand();
 			string Comd = "SELECT * " +
-				"FROM SaleCreditNotes WHERE (SaleCreditNoteDate >= @fromdate) AND (SaleCreditNoteDate <= @todate) " +
+				"FROM SaleCreditNotes WHERE (SaleCreditNoteDate >= @fromdate) AND (SaleCreditNoteDate < @todate) " +
 				"ORDER BY SaleCreditNoteDate DESC";
 
 

@@ -30,7 +30,7 @@ namespace MelmeBex.DAL.OleDb.Sales
 
             DbCommand cmd = ConnectionHelper.CreateCommand();
             string query = "SELECT * FROM SaleOrders WHERE (SaleOrderDate >= @fromdate) " +
-                        "AND (SaleOrderDate <= @todate) " +
+                        "AND (SaleOrderDate < @todate) " +
                         "ORDER BY SaleOrderDate DESC";
             cmd.Connection = cn;
             cmd.CommandText = query;

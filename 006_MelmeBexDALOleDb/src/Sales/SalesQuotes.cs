@@ -17,7 +17,7 @@ namespace MelmeBex.DAL.OleDb.Sales
 		{
 			// Both bounds are cut to midnight and the upper one moves a day on, so every time on
 			// toDate is included. For example, 3 May 14:30 to 5 May 09:00 queries from 3 May 00:00
-			// up to and including 6 May 00:00.
+			// up to, but not including, 6 May 00:00.
 			DateTime dateFrom = new DateTime(fromDate.Year, fromDate.Month, fromDate.Day, 0, 0, 0);
             DateTime dateTo = new DateTime(toDate.Year, toDate.Month, toDate.Day, 0, 0, 0);
             dateTo = dateTo.AddDays(1);
@@ -28,7 +28,7 @@ namespace MelmeBex.DAL.OleDb.Sales
 			DbCommand cmd = ConnectionHelper.CreateCommand();
 			// OLE DB binds parameters by position, not by name, so the two Add calls below must
 			// stay in the same order as the placeholders here.
-			string SQLStatement = @"SELECT * FROM SaleQuotes WHERE (SaleQuoteDate >= @fromdate) AND (SaleQuoteDate <= @todate) ORDER BY SaleQuoteDate DESC";
+			string SQLStatement = @"SELECT * FROM SaleQuotes WHERE (SaleQuoteDate >= @fromdate) AND (SaleQuoteDate < @todate) ORDER BY SaleQuoteDate DESC";
 			cmd.Connection = conn;
 			cmd.CommandText = SQLStatement;
             cmd.Parameters.Add(QueryHelper.CreateInputDateTimeParam("@fromdate", "SaleQuoteDate", DataRowVersion.Current));
