@@ -247,9 +247,12 @@ namespace MelmeBex.DAL.OleDb.Sales
                     }
                 }
                 tr.Commit();
-                // Only the master table's changes are accepted; the row for this order is not
-                // removed from it here.
-                masterDataTable.AcceptChanges();
+                // Only this order's row is accepted, so other pending edits in the master table
+                // stay pending; the row is not removed from it here.
+                foreach (DataRow row in masterDataTable.Select("TransactionID = '" + (transactionID ?? "").Replace("'", "''") + "'", null, DataViewRowState.CurrentRows | DataViewRowState.Deleted))
+                {
+                    row.AcceptChanges();
+                }
                 deleted = true;
                 activeTransaction = null;
             }
