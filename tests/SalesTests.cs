@@ -180,10 +180,10 @@ namespace Tests
 			Assert.ThrowsAny<Exception>(() => data.SalesQuotes.ConvertToOrder("Q1"));
 			Assert.ThrowsAny<Exception>(() => data.SalesQuotes.ConvertToInvoice("Q1"));
 
-			Assert.Equal(0, Value("SELECT Status FROM TransactNumbers WHERE TransactNo = 'SO000002'"));
+			Assert.Equal(0, Value("SELECT Status FROM TransactNumbers WHERE TransactNo = 'SO000001'"));
 			Assert.Equal(0, Value("SELECT Status FROM TransactNumbers WHERE TransactNo = 'SI000001'"));
 			Assert.Empty(data.SalesOrders.GetByCustomerID("C1").Rows);
-			Assert.Empty(data.SalesOrders.GetDetails("SO000002").Rows);
+			Assert.Empty(data.SalesOrders.GetDetails("SO000001").Rows);
 			Assert.Empty(Sql("SELECT * FROM SaleInvoices").Rows);
 			Assert.Equal(0, data.SalesQuotes.GetByCustomerID("C1").Rows[0]["ConvertedID"]);
 		}

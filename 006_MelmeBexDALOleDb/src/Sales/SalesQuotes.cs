@@ -226,8 +226,8 @@ namespace MelmeBex.DAL.OleDb.Sales
 				// copy over the header
 				using(quoteReader)
 				{
-					// If no quote matches, no header is written and result stays false, but the
-					// detail copy below still runs and the transaction still commits.
+					// If no quote matches, no header is written and result stays false; the
+					// conversion then stops below and gives its number back.
 					if(quoteReader.Read())
 					{
 					
@@ -292,6 +292,12 @@ namespace MelmeBex.DAL.OleDb.Sales
 						convert.Dispose();
 						
 					}
+				}
+				if(!result)
+				{
+					transaction.Rollback();
+					noGen.CancelNo(TransactionType.SALE_ORDER, transactionNo);
+					return result;
 				}
 
 				// Copy over the details
@@ -475,6 +481,12 @@ namespace MelmeBex.DAL.OleDb.Sales
 						convert.Dispose();
 						
 					}
+				}
+				if(!result)
+				{
+					transaction.Rollback();
+					noGen.CancelNo(TransactionType.SALE_INVOICE, transactionNo);
+					return result;
 				}
 
 				// Copy over the details
