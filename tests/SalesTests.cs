@@ -102,11 +102,16 @@ namespace Tests
 		}
 
 		[Fact]
-		public void QuotesUpdateThatFailsOnTheLinesKeepsNoHeader()
+		public void QuotesUpdateThatFailsOnTheLinesKeepsNoHeaderAndLeavesTheChangesPending()
 		{
+			DataTable quotes = data.SalesQuotes.GetByCustomerID("none");
+			quotes.Rows.Add(null, "Q1", DateTime.Today);
+			DataTable details = data.SalesQuotes.GetDetails("none");
+			details.Rows.Add(null, "Q1", "A", "Line", 5);
 			Sql("DROP TABLE SaleQuoteDetails");
-			Assert.ThrowsAny<Exception>(() => SaveQuote("Q1", "C1", DateTime.Today, "A", 5));
-			Assert.Empty(data.SalesQuotes.GetByCustomerID("C1").Rows);
+			Assert.ThrowsAny<Exception>(() => data.SalesQuotes.Update(quotes, details));
+			Assert.Empty(Sql("SELECT * FROM SaleQuotes").Rows);
+			Assert.Equal(DataRowState.Added, quotes.Rows[0].RowState);
 		}
 
 		[Fact]
@@ -175,10 +180,10 @@ namespace Tests
 			Assert.ThrowsAny<Exception>(() => data.SalesQuotes.ConvertToOrder("Q1"));
 			Assert.ThrowsAny<Exception>(() => data.SalesQuotes.ConvertToInvoice("Q1"));
 
-			Assert.Equal(0, Value("SELECT Status FROM TransactNumbers WHERE TransactNo = 'SO000002'"));
+			Assert.Equal(0, Value("SELECT Status FROM TransactNumbers WHERE TransactNo = 'SO000001'"));
 			Assert.Equal(0, Value("SELECT Status FROM TransactNumbers WHERE TransactNo = 'SI000001'"));
 			Assert.Empty(data.SalesOrders.GetByCustomerID("C1").Rows);
-			Assert.Empty(data.SalesOrders.GetDetails("SO000002").Rows);
+			Assert.Empty(data.SalesOrders.GetDetails("SO000001").Rows);
 			Assert.Empty(Sql("SELECT * FROM SaleInvoices").Rows);
 			Assert.Equal(0, data.SalesQuotes.GetByCustomerID("C1").Rows[0]["ConvertedID"]);
 		}
@@ -186,11 +191,14 @@ namespace Tests
 		[Fact]
 		public void OrdersGetByDateCustomerOrderIdAndDetails()
 		{
-			SaveOrder("A", 5, 0);
+			DataTable orders = SaveOrder("A", 5, 0);
+			orders.Rows.Add(null, "O2", new DateTime(2024, 5, 4));
+			Assert.True(data.SalesOrders.Update(orders.Rows[1], orders, null));
 
 			DataTable found = data.SalesOrders.GetByDate(new DateTime(2024, 5, 3, 14, 0, 0), new DateTime(2024, 5, 3, 9, 0, 0));
-			Assert.Equal("O1", found.Rows[0]["TransactionID"]);
-			Assert.Empty(data.SalesOrders.GetByDate(new DateTime(2024, 5, 4), new DateTime(2024, 5, 9)).Rows);
+			Assert.Equal("O1", ((DataRow)Assert.Single(found.Rows))["TransactionID"]);
+			found = data.SalesOrders.GetByDate(new DateTime(2024, 5, 4), new DateTime(2024, 5, 9));
+			Assert.Equal("O2", ((DataRow)Assert.Single(found.Rows))["TransactionID"]);
 			int orderID = (int)data.SalesOrders.GetByCustomerID("C1").Rows[0]["SaleOrderID"];
 			Assert.Equal("O1", data.SalesOrders.GetByOrderID(orderID).Rows[0]["TransactionID"]);
 			Assert.Equal("A", data.SalesOrders.GetDetails("O1").Rows[0]["ItemID"]);

@@ -17,7 +17,7 @@ namespace MelmeBex.DAL.OleDb.Sales
 		{
 			// Both bounds are cut to midnight and the upper one moves a day on, so every time on
 			// toDate is included. For example, 3 May 14:30 to 5 May 09:00 queries from 3 May 00:00
-			// up to and including 6 May 00:00.
+			// up to, but not including, 6 May 00:00.
 			DateTime dateFrom = new DateTime(fromDate.Year, fromDate.Month, fromDate.Day, 0, 0, 0);
             DateTime dateTo = new DateTime(toDate.Year, toDate.Month, toDate.Day, 0, 0, 0);
             dateTo = dateTo.AddDays(1);
@@ -28,7 +28,7 @@ namespace MelmeBex.DAL.OleDb.Sales
 			DbCommand cmd = ConnectionHelper.CreateCommand();
 			// OLE DB binds parameters by position, not by name, so the two Add calls below must
 			// stay in the same order as the placeholders here.
-			string SQLStatement = @"SELECT * FROM SaleQuotes WHERE (SaleQuoteDate >= @fromdate) AND (SaleQuoteDate <= @todate) ORDER BY SaleQuoteDate DESC";
+			string SQLStatement = @"SELECT * FROM SaleQuotes WHERE (SaleQuoteDate >= @fromdate) AND (SaleQuoteDate < @todate) ORDER BY SaleQuoteDate DESC";
 			cmd.Connection = conn;
 			cmd.CommandText = SQLStatement;
             cmd.Parameters.Add(QueryHelper.CreateInputDateTimeParam("@fromdate", "SaleQuoteDate", DataRowVersion.Current));
@@ -116,6 +116,7 @@ namespace MelmeBex.DAL.OleDb.Sales
 					adapter.InsertCommand		= insertCmd;
 					adapter.DeleteCommand		= deleteCmd;
 					adapter.UpdateCommand		= updateCmd;
+					adapter.AcceptChangesDuringUpdate	= false;
 					// Headers are written before details, inside the same transaction, so detail
 					// lines never commit without their header.
 					adapter.Update(masterDataTable);
@@ -225,8 +226,8 @@ namespace MelmeBex.DAL.OleDb.Sales
 				// copy over the header
 				using(quoteReader)
 				{
-					// If no quote matches, no header is written and result stays false, but the
-					// detail copy below still runs and the transaction still commits.
+					// If no quote matches, no header is written and result stays false; the
+					// conversion then stops below and gives its number back.
 					if(quoteReader.Read())
 					{
 					
@@ -291,6 +292,12 @@ namespace MelmeBex.DAL.OleDb.Sales
 						convert.Dispose();
 						
 					}
+				}
+				if(!result)
+				{
+					transaction.Rollback();
+					noGen.CancelNo(TransactionType.SALE_ORDER, transactionNo);
+					return result;
 				}
 
 				// Copy over the details
@@ -474,6 +481,12 @@ namespace MelmeBex.DAL.OleDb.Sales
 						convert.Dispose();
 						
 					}
+				}
+				if(!result)
+				{
+					transaction.Rollback();
+					noGen.CancelNo(TransactionType.SALE_INVOICE, transactionNo);
+					return result;
 				}
 
 				// Copy over the details
