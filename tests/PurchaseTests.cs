@@ -256,6 +256,24 @@ namespace Tests
 		}
 
 		[Fact]
+		public void PaymentEditRemovingLinesTakesTheirAmountsBackOffInvoiceCreditNoteAndPrepayment()
+		{
+			Exec("INSERT INTO PurchaseCreditNotes (TransactionID, AmountUsed, IsPaid) VALUES ('CN1', 0, 0)");
+			Save("PP1", Payment("PP1", 100, 1), Lines("PP1"), data.Payments.GetExpenseDetails("none"), true, true);
+			Save("P1", Payment("P1", 60, 0), Lines("P1", "PI1", 1, 60.0, "PI2", 1, 40.0, "CN1", 0, -50.0, "PP1", 2, -40.0), null, true);
+			DataTable master = data.Payments.GetByVendorIDForSearch("");
+			DataTable lines = data.Payments.GetDetails("P1");
+			for (int i = 3; i > 0; i--)
+				lines.Rows[i].Delete();
+			Assert.True(Save("P1", master, lines, null, false));
+
+			Assert.Equal("60.0,1,1;0.0,0,0", Invoices());
+			Assert.Equal("0 0", Row("SELECT AmountUsed, IsPaid FROM PurchaseCreditNotes"));
+			Assert.Equal("0", Row("SELECT PrepaymentUsed FROM Payments WHERE TransactionID = 'PP1'"));
+			Assert.Equal("PI1", Row("SELECT group_concat(PurchaseInvoiceTransactionID) FROM PaymentApplyForInvoiceDetails"));
+		}
+
+		[Fact]
 		public void PaymentDeleteKeepsALayerOfLUCCostedStockTakenOutWithQtyInZero()
 		{
 			Exec("UPDATE Items SET CostingMethod = 1");

@@ -173,18 +173,20 @@ namespace MelmeBex.DAL.OleDb.Purchases
                 {
                     // reset value
                     intIsPrepayment = 0;
+                    // A line removed in an edit can be read only through its Original version.
+                    DataRowVersion version = row.RowState == DataRowState.Deleted ? DataRowVersion.Original : DataRowVersion.Current;
 
                     // int.TryParse leaves 0 for DBNull or text that is not a number, so those rows
                     // are treated as not being a prepayment.
-                    int.TryParse(row["IsPrepayment"].ToString(), out intIsPrepayment);
+                    int.TryParse(row["IsPrepayment", version].ToString(), out intIsPrepayment);
 
                     if (intIsPrepayment == 1)
                     {
-                        string transactionid = row["PurchaseInvoiceTransactionID"].ToString();
+                        string transactionid = row["PurchaseInvoiceTransactionID", version].ToString();
                         double amount = 0.0;
                         // New lines, and every line when the whole payment is deleted, apply the
                         // full amount. Edited lines apply only the change. For example, 100 edited
-                        // to 60 gives an amount of -40.
+                        // to 60 gives an amount of -40. A removed line takes its amount back.
                         if (row.RowState == DataRowState.Added || IsDelete)
                         {
                             amount = Convert.ToDouble(row["RealAmountPaid"]);
@@ -196,6 +198,10 @@ namespace MelmeBex.DAL.OleDb.Purchases
                             double oldamount = Convert.ToDouble(row["RealAmountPaid", DataRowVersion.Original]);
 
                             amount = amount - oldamount;
+                        }
+                        else if (row.RowState == DataRowState.Deleted)
+                        {
+                            amount = -Convert.ToDouble(row["RealAmountPaid", DataRowVersion.Original]);
                         }
 
                         DbCommand cmdOverPayments = conn.CreateCommand();
@@ -319,17 +325,18 @@ namespace MelmeBex.DAL.OleDb.Purchases
                     tempCmd.Transaction = tx;
 
                     // These lines have not been saved yet, so their RowState still tells new,
-                    // edited and unchanged lines apart.
+                    // edited, unchanged and removed lines apart.
                     foreach (DataRow row in detailsDataTable.Rows)
                     {
-                        if (Convert.ToInt32(row["IsInvoice"]) == 1)
+                        DataRowVersion version = row.RowState == DataRowState.Deleted ? DataRowVersion.Original : DataRowVersion.Current;
+                        if (Convert.ToInt32(row["IsInvoice", version]) == 1)
                         {
                             // get Paid first:
                             pCmd.CommandText = "SELECT Paid FROM PurchaseInvoices WHERE TransactionID = @transactionid";
                             pCmd.Parameters.Clear();
                             pCmd.Parameters.Add(QueryHelper
                                 .CreateInputStringParam("@transactionid", "TransactionID", 50, DataRowVersion.Current));
-                            pCmd.Parameters["@transactionid"].Value = row["PurchaseInvoiceTransactionID"].ToString();
+                            pCmd.Parameters["@transactionid"].Value = row["PurchaseInvoiceTransactionID", version].ToString();
                             pCmd.Transaction = tx;
                             // When no invoice row is found, ExecuteScalar returns null and
                             // SafeConvert turns that into 0.
@@ -337,7 +344,8 @@ namespace MelmeBex.DAL.OleDb.Purchases
 
                             // The stored Paid is moved by the change on this line. For example, a
                             // stored 300 with a line edited from 100 to 150 becomes 350. Unchanged
-                            // lines add 0, and new lines add their full amount.
+                            // lines add 0, new lines add their full amount and removed lines take
+                            // theirs off.
                             if (row.RowState == DataRowState.Modified)
                             {
                                 diff = Convert.ToDouble(row["RealAmountPaid", DataRowVersion.Current]) -
@@ -350,6 +358,10 @@ namespace MelmeBex.DAL.OleDb.Purchases
                             else if (row.RowState == DataRowState.Unchanged)
                             {
                                 diff = 0.0;
+                            }
+                            else if (row.RowState == DataRowState.Deleted)
+                            {
+                                diff = -Convert.ToDouble(row["RealAmountPaid", DataRowVersion.Original]);
                             }
 
 
@@ -364,7 +376,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
                                 .CreateInputStringParam("@transactionid", "TransactionID", 50, DataRowVersion.Original));
 
                             cmd.Parameters["@paid"].Value = paid;
-                            cmd.Parameters["@transactionid"].Value = row["PurchaseInvoiceTransactionID"].ToString();
+                            cmd.Parameters["@transactionid"].Value = row["PurchaseInvoiceTransactionID", version].ToString();
                             cmd.Transaction = tx;
 
                             cmd.ExecuteNonQuery();
@@ -378,7 +390,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
                             tempCmd.Parameters.Clear();
                             tempCmd.Parameters.Add(QueryHelper
                                 .CreateInputStringParam("@transactionid", "TransactionID", 50, DataRowVersion.Current));
-                            tempCmd.Parameters["@transactionid"].Value = row["PurchaseInvoiceTransactionID"].ToString();
+                            tempCmd.Parameters["@transactionid"].Value = row["PurchaseInvoiceTransactionID", version].ToString();
                             double.TryParse(SafeConvert(tempCmd.ExecuteScalar()), out paid);
 
                             // IsPaid is 0 only when Paid is exactly 0. Any other value, including
@@ -386,17 +398,17 @@ namespace MelmeBex.DAL.OleDb.Purchases
                             if (paid == 0.0)
                             {
                                 tempCmd.CommandText = string.Format("UPDATE PurchaseInvoices SET IsPaid = 0 WHERE TransactionID = '{0}'",
-                                    EscapeSql(row["PurchaseInvoiceTransactionID"].ToString()));
+                                    EscapeSql(row["PurchaseInvoiceTransactionID", version].ToString()));
                             }
                             else
                             {
                                 tempCmd.CommandText = string.Format("UPDATE PurchaseInvoices SET IsPaid = 1 WHERE TransactionID = '{0}'",
-                                    EscapeSql(row["PurchaseInvoiceTransactionID"].ToString()));
+                                    EscapeSql(row["PurchaseInvoiceTransactionID", version].ToString()));
                             }
 
                             tempCmd.ExecuteNonQuery();
                         }
-                        else if (Convert.ToInt32(row["IsInvoice"]) == 0 && Convert.ToInt32(row["IsPrepayment"]) == 0)
+                        else if (Convert.ToInt32(row["IsInvoice", version]) == 0 && Convert.ToInt32(row["IsPrepayment", version]) == 0)
                         {
                             diff = 0.0;
 
@@ -405,8 +417,9 @@ namespace MelmeBex.DAL.OleDb.Purchases
                             var creditnoteUsedAmount = 0.0;
                             var newCreditNoteUsedAmount = 0.0;
 
-                            // TryParse leaves 0 when the current amount is DBNull or not a number.
-                            double.TryParse(row["RealAmountPaid", DataRowVersion.Current].ToString(), out cmdRealAmountPaid);
+                            // TryParse leaves 0 when the current amount (the old one of a removed
+                            // line) is DBNull or not a number.
+                            double.TryParse(row["RealAmountPaid", version].ToString(), out cmdRealAmountPaid);
                             if (row.RowState == DataRowState.Modified)
                             {
                                 if (row.HasVersion(DataRowVersion.Original))
@@ -427,6 +440,10 @@ namespace MelmeBex.DAL.OleDb.Purchases
                             {
                                 diff = cmdRealAmountPaid - origRealAmountPaid;
                             }
+                            else if (row.RowState == DataRowState.Deleted)
+                            {
+                                diff = -cmdRealAmountPaid;
+                            }
 
                             // The sign is flipped before it is added to AmountUsed. For example, a
                             // new line of -50 gives a diff of 50, so the stored AmountUsed rises
@@ -438,7 +455,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
                             tempCmd.Parameters.Clear();
                             tempCmd.Parameters.Add(QueryHelper
                                 .CreateInputStringParam("@transactionid", "TransactionID", 50, DataRowVersion.Current));
-                            tempCmd.Parameters["@transactionid"].Value = row["PurchaseInvoiceTransactionID"].ToString();
+                            tempCmd.Parameters["@transactionid"].Value = row["PurchaseInvoiceTransactionID", version].ToString();
                             double.TryParse(SafeConvert(tempCmd.ExecuteScalar()), out creditnoteUsedAmount);
                             newCreditNoteUsedAmount = 0.0;
 
@@ -447,7 +464,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
                             {
                                 newCreditNoteUsedAmount = diff + creditnoteUsedAmount;
                             }
-                            else if (row.RowState == DataRowState.Added)
+                            else if (row.RowState == DataRowState.Added || row.RowState == DataRowState.Deleted)
                             {
                                 newCreditNoteUsedAmount = diff + creditnoteUsedAmount;
                             }
@@ -461,12 +478,12 @@ namespace MelmeBex.DAL.OleDb.Purchases
                             if (newCreditNoteUsedAmount != 0.0)
                             {
                                 tempCmd.CommandText = string.Format("UPDATE PurchaseCreditNotes SET IsPaid = 1 WHERE TransactionID = '{0}'",
-                                    EscapeSql(row["PurchaseInvoiceTransactionID"].ToString()));
+                                    EscapeSql(row["PurchaseInvoiceTransactionID", version].ToString()));
                             }
                             else
                             {
                                 tempCmd.CommandText = string.Format("UPDATE PurchaseCreditNotes SET IsPaid = 0 WHERE TransactionID = '{0}'",
-                                    EscapeSql(row["PurchaseInvoiceTransactionID"].ToString()));
+                                    EscapeSql(row["PurchaseInvoiceTransactionID", version].ToString()));
                             }
 
                             tempCmd.ExecuteNonQuery();
@@ -481,7 +498,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
                                 .CreateInputStringParam("@transactionid", "TransactionID", 50, DataRowVersion.Original));
 
                             tempCmd.Parameters["@amountused"].Value = newCreditNoteUsedAmount;
-                            tempCmd.Parameters["@transactionid"].Value = row["PurchaseInvoiceTransactionID"].ToString();
+                            tempCmd.Parameters["@transactionid"].Value = row["PurchaseInvoiceTransactionID", version].ToString();
 
                             tempCmd.ExecuteNonQuery();
                         }
@@ -599,6 +616,10 @@ namespace MelmeBex.DAL.OleDb.Purchases
 
                 }
 
+                // The lines are copied before they are saved, so that the status below is also set
+                // for the invoices of removed lines.
+                DataTable statusDetailsDT = detailsDataTable.Copy();
+
                 // details update
                 if (detailsDataTable != null)
                 {
@@ -625,21 +646,22 @@ namespace MelmeBex.DAL.OleDb.Purchases
                 // Determine invoice status
                 //
 
-                foreach (DataRow row in detailsDataTable.Rows)
+                foreach (DataRow row in statusDetailsDT.Rows)
                 {
-                    if (Convert.ToInt32(row["IsInvoice"]) == 1)
+                    DataRowVersion version = row.RowState == DataRowState.Deleted ? DataRowVersion.Original : DataRowVersion.Current;
+                    if (Convert.ToInt32(row["IsInvoice", version]) == 1)
                     {
                         // get Paid first:
                         cmd2.CommandText = string.Format("SELECT Paid FROM PurchaseInvoices WHERE TransactionID = '{0}'",
-                            EscapeSql(row["PurchaseInvoiceTransactionID"].ToString()));
+                            EscapeSql(row["PurchaseInvoiceTransactionID", version].ToString()));
                         double.TryParse(SafeConvert(cmd2.ExecuteScalar()), out invoicePaid);
 
                         cmd2.CommandText = string.Format("SELECT Total FROM PurchaseInvoices WHERE TransactionID = '{0}'",
-                            EscapeSql(row["PurchaseInvoiceTransactionID"].ToString()));
+                            EscapeSql(row["PurchaseInvoiceTransactionID", version].ToString()));
                         double.TryParse(SafeConvert(cmd2.ExecuteScalar()), out invoiceTotal);
 
                         cmd2.CommandText = string.Format("SELECT CreditNoteAmount FROM PurchaseInvoices WHERE TransactionID = '{0}'",
-                            EscapeSql(row["PurchaseInvoiceTransactionID"].ToString()));
+                            EscapeSql(row["PurchaseInvoiceTransactionID", version].ToString()));
                         double.TryParse(SafeConvert(cmd2.ExecuteScalar()), out invoiceCNAmount);
 
                         invoicestatus = 0;
@@ -658,7 +680,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
                         }
 
                         cmd2.CommandText = string.Format("UPDATE PurchaseInvoices SET InvoiceStatus = {0} WHERE TransactionID = '{1}'",
-                            invoicestatus, EscapeSql(row["PurchaseInvoiceTransactionID"].ToString()));
+                            invoicestatus, EscapeSql(row["PurchaseInvoiceTransactionID", version].ToString()));
 
                         cmd2.ExecuteNonQuery();
                     }
