@@ -437,13 +437,15 @@ namespace MelmeBex.DAL.OleDb.Purchases
                 int oldQtyAvail = 0;
 
                 // For each invoice line, the change in Returned (new minus old) is taken off the
-                // item's stock. A new note uses the full Returned. For example, Returned going
-                // from 3 to 1 gives -2, and on-hand stock rises by 2.
+                // item's stock. A new note, or a line added in an edit, uses the full Returned,
+                // and a removed line counts as 0. For example, Returned going from 3 to 1 gives
+                // -2, and on-hand stock rises by 2.
                 foreach (DataRow row in detailsInvoiceDataTable.Rows)
                 {
-                    int.TryParse(row["Returned", DataRowVersion.Current].ToString(), out returned);
+                    DataRowVersion version = row.RowState == DataRowState.Deleted ? DataRowVersion.Original : DataRowVersion.Current;
+                    int.TryParse(row.RowState == DataRowState.Deleted ? "0" : row["Returned", DataRowVersion.Current].ToString(), out returned);
 
-                    if (!IsNew)
+                    if (!IsNew && row.HasVersion(DataRowVersion.Original))
                     {
                         int.TryParse(row["Returned", DataRowVersion.Original].ToString(), out oldReturned);
 
@@ -459,7 +461,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
                         distCommand.CommandText = "SELECT QtyOnHand FROM Items WHERE ItemID = @itemid";
                         distCommand.Parameters.Clear();
                         distCommand.Parameters.Add(QueryHelper.CreateInputStringParam("@itemid", "ItemID", 30, DataRowVersion.Current));
-                        distCommand.Parameters["@itemid"].Value = row["ItemID"].ToString();
+                        distCommand.Parameters["@itemid"].Value = row["ItemID", version].ToString();
                         // If the item row is missing, ExecuteScalar returns null and the ToString
                         // call throws, which rolls back the whole save.
                         int.TryParse(distCommand.ExecuteScalar().ToString(), out oldQtyOnHand);
@@ -467,7 +469,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
                         distCommand.CommandText = "SELECT QtyAvailable FROM Items WHERE ItemID = @itemid";
                         distCommand.Parameters.Clear();
                         distCommand.Parameters.Add(QueryHelper.CreateInputStringParam("@itemid", "ItemID", 30, DataRowVersion.Current));
-                        distCommand.Parameters["@itemid"].Value = row["ItemID"].ToString();
+                        distCommand.Parameters["@itemid"].Value = row["ItemID", version].ToString();
                         int.TryParse(distCommand.ExecuteScalar().ToString(), out oldQtyAvail);
 
                         distCommand.CommandText = "UPDATE Items SET QtyOnHand = @qtyonhand, QtyAvailable = @qtyavailable WHERE ItemID = @itemid";
@@ -478,7 +480,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
 
                         distCommand.Parameters["@qtyonhand"].Value = (oldQtyOnHand - diffReturned);
                         distCommand.Parameters["@qtyavailable"].Value = (oldQtyAvail - diffReturned);
-                        distCommand.Parameters["@itemid"].Value = row["ItemID"].ToString();
+                        distCommand.Parameters["@itemid"].Value = row["ItemID", version].ToString();
 
                         distCommand.ExecuteNonQuery();
                     }
@@ -493,14 +495,16 @@ namespace MelmeBex.DAL.OleDb.Purchases
 
                 foreach (DataRow row in detailsDataTable.Rows)
                 {
-                    int.TryParse(row["Quantity", DataRowVersion.Current].ToString(), out qtynew);
+                    DataRowVersion version = row.RowState == DataRowState.Deleted ? DataRowVersion.Original : DataRowVersion.Current;
+                    int.TryParse(row.RowState == DataRowState.Deleted ? "0" : row["Quantity", DataRowVersion.Current].ToString(), out qtynew);
 
-                    if (!IsNew)
+                    if (!IsNew && row.HasVersion(DataRowVersion.Original))
                     {
                         int.TryParse(row["Quantity", DataRowVersion.Original].ToString(), out oldqty);
 
                         // The same rule applies to direct lines: the change in Quantity (new minus
-                        // old) is taken off stock. For a new note, the whole Quantity is used.
+                        // old) is taken off stock. For a new note or an added line, the whole
+                        // Quantity is used.
                         newqty = qtynew - oldqty;
                     }
                     else
@@ -513,13 +517,13 @@ namespace MelmeBex.DAL.OleDb.Purchases
                         distCommand.CommandText = "SELECT QtyOnHand FROM Items WHERE ItemID = @itemid";
                         distCommand.Parameters.Clear();
                         distCommand.Parameters.Add(QueryHelper.CreateInputStringParam("@itemid", "ItemID", 30, DataRowVersion.Current));
-                        distCommand.Parameters["@itemid"].Value = row["ItemID"].ToString();
+                        distCommand.Parameters["@itemid"].Value = row["ItemID", version].ToString();
                         int.TryParse(distCommand.ExecuteScalar().ToString(), out oldQtyOnHand);
 
                         distCommand.CommandText = "SELECT QtyAvailable FROM Items WHERE ItemID = @itemid";
                         distCommand.Parameters.Clear();
                         distCommand.Parameters.Add(QueryHelper.CreateInputStringParam("@itemid", "ItemID", 30, DataRowVersion.Current));
-                        distCommand.Parameters["@itemid"].Value = row["ItemID"].ToString();
+                        distCommand.Parameters["@itemid"].Value = row["ItemID", version].ToString();
                         int.TryParse(distCommand.ExecuteScalar().ToString(), out oldQtyAvail);
 
                         distCommand.CommandText = "UPDATE Items SET QtyOnHand = @qtyonhand, QtyAvailable = @qtyavailable WHERE ItemID = @itemid";
@@ -530,7 +534,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
 
                         distCommand.Parameters["@qtyonhand"].Value = (oldQtyOnHand - newqty);
                         distCommand.Parameters["@qtyavailable"].Value = (oldQtyAvail - newqty);
-                        distCommand.Parameters["@itemid"].Value = row["ItemID"].ToString();
+                        distCommand.Parameters["@itemid"].Value = row["ItemID", version].ToString();
 
                         distCommand.ExecuteNonQuery();
                     }
