@@ -250,17 +250,19 @@ namespace Tests
 			Assert.Equal("115/55/A|1/B|5;D|1", All("SELECT CreditNoteAmount FROM PurchaseInvoices") + "/" + All("SELECT Total FROM PurchaseCreditNotes") +
 				"/" + All("SELECT ItemID, Returned FROM ApplyForPurchaseInvoiceDetails") + "/" + All("SELECT ItemID, Quantity FROM PurchaseCreditNoteDetails"));
 
-			// Lines added in an edit take their whole quantity off, removed lines put theirs back.
+			// Lines added in an edit take their whole quantity off, removed lines put theirs back,
+			// and a line moved to another item with its quantity kept moves that quantity.
 			master = Notes.GetByTransactionID("N1");
 			pi = Notes.GetTableApplyForPurchaseInvoiceDetails("N1");
 			pi.Rows[0].Delete();
 			pi.Rows.Add(null, "N1", "B", "B1", 2, 0);
 			details = Notes.GetDetails("N1");
+			details.Rows[0]["ItemID"] = "D";
 			details.Rows[1].Delete();
 			details.Rows.Add(null, "N1", "A", 4);
 			Assert.True(Notes.Update(master, details, pi, po, direct, false));
-			Assert.Equal("A|6|6;B|3|3;D|10|10", All("SELECT ItemID, QtyOnHand, QtyAvailable FROM Items ORDER BY ItemID"));
-			Assert.Equal("115/B|2/B|5;A|4", All("SELECT CreditNoteAmount FROM PurchaseInvoices") +
+			Assert.Equal("A|6|6;B|8|8;D|5|5", All("SELECT ItemID, QtyOnHand, QtyAvailable FROM Items ORDER BY ItemID"));
+			Assert.Equal("115/B|2/D|5;A|4", All("SELECT CreditNoteAmount FROM PurchaseInvoices") +
 				"/" + All("SELECT ItemID, Returned FROM ApplyForPurchaseInvoiceDetails") + "/" + All("SELECT ItemID, Quantity FROM PurchaseCreditNoteDetails"));
 		}
 

@@ -502,6 +502,20 @@ namespace MelmeBex.DAL.OleDb.Purchases
                     {
                         int.TryParse(row["Quantity", DataRowVersion.Original].ToString(), out oldqty);
 
+                        // A line moved to another item gives the old item its whole old quantity
+                        // back, so that the new item gives up the whole new quantity below.
+                        if (!row["ItemID", DataRowVersion.Original].ToString().Equals(row["ItemID", version].ToString()))
+                        {
+                            distCommand.CommandText = "UPDATE Items SET QtyOnHand = QtyOnHand + @qty, QtyAvailable = QtyAvailable + @qty WHERE ItemID = @itemid";
+                            distCommand.Parameters.Clear();
+                            distCommand.Parameters.Add(QueryHelper.CreateInputInt32Param("@qty", "Quantity", DataRowVersion.Original));
+                            distCommand.Parameters.Add(QueryHelper.CreateInputStringParam("@itemid", "ItemID", 30, DataRowVersion.Original));
+                            distCommand.Parameters["@qty"].Value = oldqty;
+                            distCommand.Parameters["@itemid"].Value = row["ItemID", DataRowVersion.Original].ToString();
+                            distCommand.ExecuteNonQuery();
+                            oldqty = 0;
+                        }
+
                         // The same rule applies to direct lines: the change in Quantity (new minus
                         // old) is taken off stock. For a new note or an added line, the whole
                         // Quantity is used.
