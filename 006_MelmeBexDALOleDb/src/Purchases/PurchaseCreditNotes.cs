@@ -330,6 +330,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
                             // Each row adds its Returned to the purchase-order line, keyed by item
                             // and transaction.
                             cm.CommandText = "UPDATE ApplyForPurchaseOrderDetails SET Returned = Returned + @returned WHERE ItemID = @itemid AND TransactionID = @transactionid";
+                            cm.Parameters.Clear();
                             cm.Parameters.Add(QueryHelper.CreateInputInt32Param("@returned", "Returned", DataRowVersion.Current));
                             cm.Parameters.Add(QueryHelper.CreateInputStringParam("@itemid", "ItemID", 30, DataRowVersion.Original));
                             cm.Parameters.Add(QueryHelper.CreateInputStringParam("@transactionid", "TransactionID", 50, DataRowVersion.Original));
