@@ -284,8 +284,8 @@ namespace Tests
 			Assert.True(Notes.Update(master, details));
 			data.QueryExecutor.Execute("INSERT INTO ApplyForPurchaseInvoiceDetails (TransactionID, ItemID, Returned) VALUES ('N1', 'A', 3)");
 
-			// 5 to 7 March runs up to and including 8 March 00:00.
-			Assert.Equal("N2,N1", Ids(Notes.GetByDate(new DateTime(2024, 3, 5, 10, 0, 0), new DateTime(2024, 3, 7, 9, 0, 0))));
+			// 5 to 7 March runs up to 8 March 00:00, that midnight left out.
+			Assert.Equal("N1", Ids(Notes.GetByDate(new DateTime(2024, 3, 5, 10, 0, 0), new DateTime(2024, 3, 7, 9, 0, 0))));
 			Assert.Equal("N4,N1,N3", Ids(Notes.GetByVendorID("CME")));
 			Assert.Equal("N2", Ids(Notes.GetByVendorID("O'N")));
 			Assert.Equal("N4,N1,N3,N2", Ids(Notes.GetByVendorIDForSearch("")));

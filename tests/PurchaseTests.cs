@@ -95,9 +95,10 @@ namespace Tests
 			data.PurchaseOrders.Update(Order("PO2", new DateTime(2024, 3, 6, 0, 0, 0), "VEN2", 1), null, true);
 			data.PurchaseOrders.Update(Order("PO3", new DateTime(2024, 3, 4, 12, 0, 0), "OTHER", 0), null, true);
 
+			// The whole of 5 March, up to the next midnight left out.
 			DataTable found = data.PurchaseOrders.GetByDate(new DateTime(2024, 3, 5, 15, 0, 0), new DateTime(2024, 3, 5, 8, 0, 0));
-			Assert.Equal("PO2 PO1", found.Rows[0]["TransactionID"] + " " + found.Rows[1]["TransactionID"]);
-			Assert.Equal(2, found.Rows.Count);
+			Assert.Equal("PO1", found.Rows[0]["TransactionID"]);
+			Assert.Single(found.Rows);
 
 			Assert.Equal("PO1", data.PurchaseOrders.GetByVendorID("VEN").Rows[0]["TransactionID"]);
 			Assert.Single(data.PurchaseOrders.GetByVendorID("VEN").Rows);
@@ -215,11 +216,11 @@ namespace Tests
 			other.Rows[0]["PaymentDate"] = new DateTime(2024, 3, 7);
 			Save("P2", other, Lines("P2"), null, true);
 
-			// The time of day is ignored and the end runs to midnight after toDate, that midnight included.
-			DataTable found = data.Payments.GetByDate(new DateTime(2024, 3, 6, 18, 0, 0), new DateTime(2024, 3, 6, 1, 0, 0));
+			// The time of day is ignored and the end runs to the midnight after toDate.
+			DataTable found = data.Payments.GetByDate(new DateTime(2024, 3, 7, 18, 0, 0), new DateTime(2024, 3, 7, 1, 0, 0));
 			Assert.Equal("P2", found.Rows[0]["TransactionID"]);
 			Assert.Single(found.Rows);
-			found = data.Payments.GetByDate(new DateTime(2024, 3, 5, 18, 0, 0), new DateTime(2024, 3, 6));
+			found = data.Payments.GetByDate(new DateTime(2024, 3, 5, 18, 0, 0), new DateTime(2024, 3, 7));
 			Assert.Equal("P2 P1", found.Rows[0]["TransactionID"] + " " + found.Rows[1]["TransactionID"]);
 			Assert.Equal("P2", data.Payments.GetByVendorID("9").Rows[0]["TransactionID"]);
 			found = data.Payments.GetByVendorIDForSearch("");

@@ -26,7 +26,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
             //
             DateTime toDateTemp = new DateTime(toDate.Year, toDate.Month, toDate.Day, 0, 0, 0);
             // Moving to the next midnight lets payments made at any time on toDate match. Because
-            // the upper test is <=, a payment at exactly midnight of the next day also matches.
+            // the upper test is <, a payment at exactly midnight of the next day does not match.
             toDateTemp = toDateTemp.AddDays(1);
 
             DataTable dt = new DataTable("Payments");
@@ -36,7 +36,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
             DbCommand cmd = ConnectionHelper.CreateCommand();
             string selectCmd;
 
-            selectCmd = @"SELECT * FROM Payments WHERE (PaymentDate >= @fromdate) AND (PaymentDate <= @todate) ORDER BY PaymentDate DESC";
+            selectCmd = @"SELECT * FROM Payments WHERE (PaymentDate >= @fromdate) AND (PaymentDate < @todate) ORDER BY PaymentDate DESC";
 
             cmd.Connection = conn;
             cmd.CommandText = selectCmd;

@@ -18,8 +18,8 @@ namespace MelmeBex.DAL.OleDb.Purchases
         public override DataTable GetByDate(DateTime fromDate, DateTime toDate)
         {
             // Both dates are cut to midnight and the end date is moved on one day, so the whole
-            // end day is included. For example, 5 to 7 March covers 5 March 00:00 up to and
-            // including 8 March 00:00.
+            // end day is included. For example, 5 to 7 March covers 5 March 00:00 up to, but not
+            // including, 8 March 00:00.
             DateTime myFromDate = new DateTime(fromDate.Year, fromDate.Month, fromDate.Day, 0, 0, 0);
             DateTime myToDate = new DateTime(toDate.Year, toDate.Month, toDate.Day, 0, 0, 0);
             myToDate = myToDate.AddDays(1);
@@ -30,7 +30,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
 
             string strSql =
                 "SELECT * FROM PurchaseCreditNotes WHERE (CreditNoteDate >= @fromdate) " +
-                "AND (CreditNoteDate <= @todate) " +
+                "AND (CreditNoteDate < @todate) " +
                 "ORDER BY CreditNoteDate DESC";
             DbCommand selectCommand = ConnectionHelper.CreateCommand();
             selectCommand.Connection = conn;

@@ -25,7 +25,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
             System.Data.Common.DbConnection con = ConnectionHelper.CreateConnection();
             System.Data.Common.DbDataAdapter da = ConnectionHelper.CreateDataAdapter();
             System.Data.Common.DbCommand cmd = ConnectionHelper.CreateCommand();
-            string sql = "SELECT * FROM PurchaseOrders WHERE (PurchaseDate >= @fromdate) AND (PurchaseDate <= @todate) ORDER BY PurchaseDate DESC";
+            string sql = "SELECT * FROM PurchaseOrders WHERE (PurchaseDate >= @fromdate) AND (PurchaseDate < @todate) ORDER BY PurchaseDate DESC";
             cmd.Connection = con;
             cmd.CommandText = sql;
             cmd.Parameters.Add(QueryHelper.CreateInputDateTimeParam("@fromdate", "PurchaseDate", DataRowVersion.Current));
