@@ -165,10 +165,14 @@ namespace MelmeBex.DAL.OleDb.Purchases
             try
             {
                 // Marking the lines deleted makes GetChanges below return them as Deleted rows for
-                // the stock adjustment.
-                foreach (DataRow dr in detailsDataTable.Rows)
+                // the stock adjustment. Select gives a copy of the rows, as an unsaved line leaves
+                // the table when it is deleted.
+                if (detailsDataTable != null)
                 {
-                    dr.Delete();
+                    foreach (DataRow dr in detailsDataTable.Select())
+                    {
+                        dr.Delete();
+                    }
                 }
                 using (System.Data.Common.DbCommand cmd = conn.CreateCommand())
                 {
