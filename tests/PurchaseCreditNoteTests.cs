@@ -249,6 +249,21 @@ namespace Tests
 			Assert.Equal("A|9|9;B|5|5;D|9|9", All("SELECT ItemID, QtyOnHand, QtyAvailable FROM Items ORDER BY ItemID"));
 			Assert.Equal("115/55/A|1/B|5;D|1", All("SELECT CreditNoteAmount FROM PurchaseInvoices") + "/" + All("SELECT Total FROM PurchaseCreditNotes") +
 				"/" + All("SELECT ItemID, Returned FROM ApplyForPurchaseInvoiceDetails") + "/" + All("SELECT ItemID, Quantity FROM PurchaseCreditNoteDetails"));
+
+			// Lines added in an edit take their whole quantity off, removed lines put theirs back,
+			// and a line moved to another item with its quantity kept moves that quantity.
+			master = Notes.GetByTransactionID("N1");
+			pi = Notes.GetTableApplyForPurchaseInvoiceDetails("N1");
+			pi.Rows[0].Delete();
+			pi.Rows.Add(null, "N1", "B", "B1", 2, 0);
+			details = Notes.GetDetails("N1");
+			details.Rows[0]["ItemID"] = "D";
+			details.Rows[1].Delete();
+			details.Rows.Add(null, "N1", "A", 4);
+			Assert.True(Notes.Update(master, details, pi, po, direct, false));
+			Assert.Equal("A|6|6;B|8|8;D|5|5", All("SELECT ItemID, QtyOnHand, QtyAvailable FROM Items ORDER BY ItemID"));
+			Assert.Equal("115/B|2/D|5;A|4", All("SELECT CreditNoteAmount FROM PurchaseInvoices") +
+				"/" + All("SELECT ItemID, Returned FROM ApplyForPurchaseInvoiceDetails") + "/" + All("SELECT ItemID, Quantity FROM PurchaseCreditNoteDetails"));
 		}
 
 		static string Ids(DataTable table)
@@ -269,8 +284,8 @@ namespace Tests
 			Assert.True(Notes.Update(master, details));
 			data.QueryExecutor.Execute("INSERT INTO ApplyForPurchaseInvoiceDetails (TransactionID, ItemID, Returned) VALUES ('N1', 'A', 3)");
 
-			// 5 to 7 March runs up to and including 8 March 00:00.
-			Assert.Equal("N2,N1", Ids(Notes.GetByDate(new DateTime(2024, 3, 5, 10, 0, 0), new DateTime(2024, 3, 7, 9, 0, 0))));
+			// 5 to 7 March runs up to 8 March 00:00, that midnight left out.
+			Assert.Equal("N1", Ids(Notes.GetByDate(new DateTime(2024, 3, 5, 10, 0, 0), new DateTime(2024, 3, 7, 9, 0, 0))));
 			Assert.Equal("N4,N1,N3", Ids(Notes.GetByVendorID("CME")));
 			Assert.Equal("N2", Ids(Notes.GetByVendorID("O'N")));
 			Assert.Equal("N4,N1,N3,N2", Ids(Notes.GetByVendorIDForSearch("")));

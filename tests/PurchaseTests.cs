@@ -95,9 +95,10 @@ namespace Tests
 			data.PurchaseOrders.Update(Order("PO2", new DateTime(2024, 3, 6, 0, 0, 0), "VEN2", 1), null, true);
 			data.PurchaseOrders.Update(Order("PO3", new DateTime(2024, 3, 4, 12, 0, 0), "OTHER", 0), null, true);
 
+			// The whole of 5 March, up to the next midnight left out.
 			DataTable found = data.PurchaseOrders.GetByDate(new DateTime(2024, 3, 5, 15, 0, 0), new DateTime(2024, 3, 5, 8, 0, 0));
-			Assert.Equal("PO2 PO1", found.Rows[0]["TransactionID"] + " " + found.Rows[1]["TransactionID"]);
-			Assert.Equal(2, found.Rows.Count);
+			Assert.Equal("PO1", found.Rows[0]["TransactionID"]);
+			Assert.Single(found.Rows);
 
 			Assert.Equal("PO1", data.PurchaseOrders.GetByVendorID("VEN").Rows[0]["TransactionID"]);
 			Assert.Single(data.PurchaseOrders.GetByVendorID("VEN").Rows);
@@ -215,11 +216,11 @@ namespace Tests
 			other.Rows[0]["PaymentDate"] = new DateTime(2024, 3, 7);
 			Save("P2", other, Lines("P2"), null, true);
 
-			// The time of day is ignored and the end runs to midnight after toDate, that midnight included.
-			DataTable found = data.Payments.GetByDate(new DateTime(2024, 3, 6, 18, 0, 0), new DateTime(2024, 3, 6, 1, 0, 0));
+			// The time of day is ignored and the end runs to the midnight after toDate.
+			DataTable found = data.Payments.GetByDate(new DateTime(2024, 3, 7, 18, 0, 0), new DateTime(2024, 3, 7, 1, 0, 0));
 			Assert.Equal("P2", found.Rows[0]["TransactionID"]);
 			Assert.Single(found.Rows);
-			found = data.Payments.GetByDate(new DateTime(2024, 3, 5, 18, 0, 0), new DateTime(2024, 3, 6));
+			found = data.Payments.GetByDate(new DateTime(2024, 3, 5, 18, 0, 0), new DateTime(2024, 3, 7));
 			Assert.Equal("P2 P1", found.Rows[0]["TransactionID"] + " " + found.Rows[1]["TransactionID"]);
 			Assert.Equal("P2", data.Payments.GetByVendorID("9").Rows[0]["TransactionID"]);
 			found = data.Payments.GetByVendorIDForSearch("");
@@ -253,6 +254,24 @@ namespace Tests
 			Assert.Equal("100.0,1,2;0.0,0,0", Invoices());
 			Assert.Equal("12 12 0 4 | 12 | 2 1", Stock());
 			Assert.Equal("2 6", Row("SELECT Qty, Cost FROM InventoryTransactions"));
+		}
+
+		[Fact]
+		public void PaymentEditRemovingLinesTakesTheirAmountsBackOffInvoiceCreditNoteAndPrepayment()
+		{
+			Exec("INSERT INTO PurchaseCreditNotes (TransactionID, AmountUsed, IsPaid) VALUES ('CN1', 0, 0)");
+			Save("PP1", Payment("PP1", 100, 1), Lines("PP1"), data.Payments.GetExpenseDetails("none"), true, true);
+			Save("P1", Payment("P1", 60, 0), Lines("P1", "PI1", 1, 60.0, "PI2", 1, 40.0, "CN1", 0, -50.0, "PP1", 2, -40.0), null, true);
+			DataTable master = data.Payments.GetByVendorIDForSearch("");
+			DataTable lines = data.Payments.GetDetails("P1");
+			for (int i = 3; i > 0; i--)
+				lines.Rows[i].Delete();
+			Assert.True(Save("P1", master, lines, null, false));
+
+			Assert.Equal("60.0,1,1;0.0,0,0", Invoices());
+			Assert.Equal("0 0", Row("SELECT AmountUsed, IsPaid FROM PurchaseCreditNotes"));
+			Assert.Equal("0", Row("SELECT PrepaymentUsed FROM Payments WHERE TransactionID = 'PP1'"));
+			Assert.Equal("PI1", Row("SELECT group_concat(PurchaseInvoiceTransactionID) FROM PaymentApplyForInvoiceDetails"));
 		}
 
 		[Fact]

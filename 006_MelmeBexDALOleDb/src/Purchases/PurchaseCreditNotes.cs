@@ -18,8 +18,8 @@ namespace MelmeBex.DAL.OleDb.Purchases
         public override DataTable GetByDate(DateTime fromDate, DateTime toDate)
         {
             // Both dates are cut to midnight and the end date is moved on one day, so the whole
-            // end day is included. For example, 5 to 7 March covers 5 March 00:00 up to and
-            // including 8 March 00:00.
+            // end day is included. For example, 5 to 7 March covers 5 March 00:00 up to, but not
+            // including, 8 March 00:00.
             DateTime myFromDate = new DateTime(fromDate.Year, fromDate.Month, fromDate.Day, 0, 0, 0);
             DateTime myToDate = new DateTime(toDate.Year, toDate.Month, toDate.Day, 0, 0, 0);
             myToDate = myToDate.AddDays(1);
@@ -30,7 +30,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
 
             string strSql =
                 "SELECT * FROM PurchaseCreditNotes WHERE (CreditNoteDate >= @fromdate) " +
-                "AND (CreditNoteDate <= @todate) " +
+                "AND (CreditNoteDate < @todate) " +
                 "ORDER BY CreditNoteDate DESC";
             DbCommand selectCommand = ConnectionHelper.CreateCommand();
             selectCommand.Connection = conn;
@@ -330,6 +330,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
                             // Each row adds its Returned to the purchase-order line, keyed by item
                             // and transaction.
                             cm.CommandText = "UPDATE ApplyForPurchaseOrderDetails SET Returned = Returned + @returned WHERE ItemID = @itemid AND TransactionID = @transactionid";
+                            cm.Parameters.Clear();
                             cm.Parameters.Add(QueryHelper.CreateInputInt32Param("@returned", "Returned", DataRowVersion.Current));
                             cm.Parameters.Add(QueryHelper.CreateInputStringParam("@itemid", "ItemID", 30, DataRowVersion.Original));
                             cm.Parameters.Add(QueryHelper.CreateInputStringParam("@transactionid", "TransactionID", 50, DataRowVersion.Original));
@@ -437,13 +438,15 @@ namespace MelmeBex.DAL.OleDb.Purchases
                 int oldQtyAvail = 0;
 
                 // For each invoice line, the change in Returned (new minus old) is taken off the
-                // item's stock. A new note uses the full Returned. For example, Returned going
-                // from 3 to 1 gives -2, and on-hand stock rises by 2.
+                // item's stock. A new note, or a line added in an edit, uses the full Returned,
+                // and a removed line counts as 0. For example, Returned going from 3 to 1 gives
+                // -2, and on-hand stock rises by 2.
                 foreach (DataRow row in detailsInvoiceDataTable.Rows)
                 {
-                    int.TryParse(row["Returned", DataRowVersion.Current].ToString(), out returned);
+                    DataRowVersion version = row.RowState == DataRowState.Deleted ? DataRowVersion.Original : DataRowVersion.Current;
+                    int.TryParse(row.RowState == DataRowState.Deleted ? "0" : row["Returned", DataRowVersion.Current].ToString(), out returned);
 
-                    if (!IsNew)
+                    if (!IsNew && row.HasVersion(DataRowVersion.Original))
                     {
                         int.TryParse(row["Returned", DataRowVersion.Original].ToString(), out oldReturned);
 
@@ -459,7 +462,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
                         distCommand.CommandText = "SELECT QtyOnHand FROM Items WHERE ItemID = @itemid";
                         distCommand.Parameters.Clear();
                         distCommand.Parameters.Add(QueryHelper.CreateInputStringParam("@itemid", "ItemID", 30, DataRowVersion.Current));
-                        distCommand.Parameters["@itemid"].Value = row["ItemID"].ToString();
+                        distCommand.Parameters["@itemid"].Value = row["ItemID", version].ToString();
                         // If the item row is missing, ExecuteScalar returns null and the ToString
                         // call throws, which rolls back the whole save.
                         int.TryParse(distCommand.ExecuteScalar().ToString(), out oldQtyOnHand);
@@ -467,7 +470,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
                         distCommand.CommandText = "SELECT QtyAvailable FROM Items WHERE ItemID = @itemid";
                         distCommand.Parameters.Clear();
                         distCommand.Parameters.Add(QueryHelper.CreateInputStringParam("@itemid", "ItemID", 30, DataRowVersion.Current));
-                        distCommand.Parameters["@itemid"].Value = row["ItemID"].ToString();
+                        distCommand.Parameters["@itemid"].Value = row["ItemID", version].ToString();
                         int.TryParse(distCommand.ExecuteScalar().ToString(), out oldQtyAvail);
 
                         distCommand.CommandText = "UPDATE Items SET QtyOnHand = @qtyonhand, QtyAvailable = @qtyavailable WHERE ItemID = @itemid";
@@ -478,7 +481,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
 
                         distCommand.Parameters["@qtyonhand"].Value = (oldQtyOnHand - diffReturned);
                         distCommand.Parameters["@qtyavailable"].Value = (oldQtyAvail - diffReturned);
-                        distCommand.Parameters["@itemid"].Value = row["ItemID"].ToString();
+                        distCommand.Parameters["@itemid"].Value = row["ItemID", version].ToString();
 
                         distCommand.ExecuteNonQuery();
                     }
@@ -493,14 +496,30 @@ namespace MelmeBex.DAL.OleDb.Purchases
 
                 foreach (DataRow row in detailsDataTable.Rows)
                 {
-                    int.TryParse(row["Quantity", DataRowVersion.Current].ToString(), out qtynew);
+                    DataRowVersion version = row.RowState == DataRowState.Deleted ? DataRowVersion.Original : DataRowVersion.Current;
+                    int.TryParse(row.RowState == DataRowState.Deleted ? "0" : row["Quantity", DataRowVersion.Current].ToString(), out qtynew);
 
-                    if (!IsNew)
+                    if (!IsNew && row.HasVersion(DataRowVersion.Original))
                     {
                         int.TryParse(row["Quantity", DataRowVersion.Original].ToString(), out oldqty);
 
+                        // A line moved to another item gives the old item its whole old quantity
+                        // back, so that the new item gives up the whole new quantity below.
+                        if (!row["ItemID", DataRowVersion.Original].ToString().Equals(row["ItemID", version].ToString()))
+                        {
+                            distCommand.CommandText = "UPDATE Items SET QtyOnHand = QtyOnHand + @qty, QtyAvailable = QtyAvailable + @qty WHERE ItemID = @itemid";
+                            distCommand.Parameters.Clear();
+                            distCommand.Parameters.Add(QueryHelper.CreateInputInt32Param("@qty", "Quantity", DataRowVersion.Original));
+                            distCommand.Parameters.Add(QueryHelper.CreateInputStringParam("@itemid", "ItemID", 30, DataRowVersion.Original));
+                            distCommand.Parameters["@qty"].Value = oldqty;
+                            distCommand.Parameters["@itemid"].Value = row["ItemID", DataRowVersion.Original].ToString();
+                            distCommand.ExecuteNonQuery();
+                            oldqty = 0;
+                        }
+
                         // The same rule applies to direct lines: the change in Quantity (new minus
-                        // old) is taken off stock. For a new note, the whole Quantity is used.
+                        // old) is taken off stock. For a new note or an added line, the whole
+                        // Quantity is used.
                         newqty = qtynew - oldqty;
                     }
                     else
@@ -513,13 +532,13 @@ namespace MelmeBex.DAL.OleDb.Purchases
                         distCommand.CommandText = "SELECT QtyOnHand FROM Items WHERE ItemID = @itemid";
                         distCommand.Parameters.Clear();
                         distCommand.Parameters.Add(QueryHelper.CreateInputStringParam("@itemid", "ItemID", 30, DataRowVersion.Current));
-                        distCommand.Parameters["@itemid"].Value = row["ItemID"].ToString();
+                        distCommand.Parameters["@itemid"].Value = row["ItemID", version].ToString();
                         int.TryParse(distCommand.ExecuteScalar().ToString(), out oldQtyOnHand);
 
                         distCommand.CommandText = "SELECT QtyAvailable FROM Items WHERE ItemID = @itemid";
                         distCommand.Parameters.Clear();
                         distCommand.Parameters.Add(QueryHelper.CreateInputStringParam("@itemid", "ItemID", 30, DataRowVersion.Current));
-                        distCommand.Parameters["@itemid"].Value = row["ItemID"].ToString();
+                        distCommand.Parameters["@itemid"].Value = row["ItemID", version].ToString();
                         int.TryParse(distCommand.ExecuteScalar().ToString(), out oldQtyAvail);
 
                         distCommand.CommandText = "UPDATE Items SET QtyOnHand = @qtyonhand, QtyAvailable = @qtyavailable WHERE ItemID = @itemid";
@@ -530,7 +549,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
 
                         distCommand.Parameters["@qtyonhand"].Value = (oldQtyOnHand - newqty);
                         distCommand.Parameters["@qtyavailable"].Value = (oldQtyAvail - newqty);
-                        distCommand.Parameters["@itemid"].Value = row["ItemID"].ToString();
+                        distCommand.Parameters["@itemid"].Value = row["ItemID", version].ToString();
 
                         distCommand.ExecuteNonQuery();
                     }
