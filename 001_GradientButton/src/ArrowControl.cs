@@ -80,7 +80,7 @@ namespace GradientButton
         private void DrawRightArrow(Graphics g, Rectangle bounds)
         {
             Point[] pts = new Point[3];
-            pts[0] = new Point(bounds.Left, 0);
+            pts[0] = new Point(bounds.Left, bounds.Top);
             pts[1] = new Point(bounds.Right, bounds.Top + bounds.Height / 2);
             pts[2] = new Point(bounds.Left, bounds.Top + bounds.Height);
             g.FillPolygon(arrowBrush, pts);

@@ -161,14 +161,12 @@ namespace GradientButton
             base.OnPaint(e);
 
             DrawFace(e.Graphics, ClientRectangle,
-                (DrawItemState)(mouseInside ? DrawItemState.HotLight : DrawItemState.Default));
+                mouseInside ? DrawItemState.HotLight : DrawItemState.Default);
 
             Rectangle bounds = ClientRectangle;
             Graphics g = e.Graphics;
             using (StringFormat format = new StringFormat())
             {
-                bool highlighted = mouseInside;
-
                 // The caption is inset 5 pixels and centred both ways. LineLimit drops any line
                 // that would only partly fit.
                 bounds.Inflate(-5, -5);
@@ -178,7 +176,7 @@ namespace GradientButton
                 format.FormatFlags = StringFormatFlags.LineLimit;
 
                 g.DrawString(header, headerFont,
-                    highlighted ? SystemBrushes.Highlight : SystemBrushes.ControlText, bounds, format);
+                    mouseInside ? SystemBrushes.Highlight : SystemBrushes.ControlText, bounds, format);
 
                 // The details start right under the centred header, inside the same bounds.
                 int top = (bounds.Height + (int)g.MeasureString(header, headerFont, bounds.Width, format).Height) / 2;
@@ -186,7 +184,7 @@ namespace GradientButton
                 bounds.Height -= top;
                 format.LineAlignment = StringAlignment.Near;
                 g.DrawString(details, detailsFont,
-                    highlighted ? SystemBrushes.Highlight : SystemBrushes.ControlText, bounds, format);
+                    mouseInside ? SystemBrushes.Highlight : SystemBrushes.ControlText, bounds, format);
             }
         }
     }
