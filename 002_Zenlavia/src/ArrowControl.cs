@@ -78,11 +78,11 @@ namespace Zenlavia
 			{
 				// Pen width is half the inset cross size, divided as integers first: a
 				// 24-pixel-high control gives 22 / 2 = 11.
-				usedPen = new Pen(this.ForeColor, (float)(bounds.Height / 2));
+				usedPen = new Pen(this.ForeColor, bounds.Height / 2);
 			}
 			else
 			{
-				usedPen = new Pen(this.ForeColor, (float)(bounds.Width / 2));
+				usedPen = new Pen(this.ForeColor, bounds.Width / 2);
 			}
 			usedPen.DashStyle = DashStyle.Solid;
 			usedPen.EndCap    = endCap;
@@ -91,9 +91,8 @@ namespace Zenlavia
 
 		private void DoPaintArrow(Graphics g, Rectangle bounds)
 		{
-			Rectangle b = bounds;
 			// Adjust the bounds a bit
-			b.Inflate(-1, -1);
+			bounds.Inflate(-1, -1);
 
 			switch (orientation)
 			{
@@ -106,8 +105,8 @@ namespace Zenlavia
 					{
 						// These caps extend past the line end, so half the inset height is trimmed
 						// there; with height 22, each capped end loses 11 pixels.
-						b.Width -= b.Height/2;
-						b.Offset(b.Height/2, 0);
+						bounds.Width -= bounds.Height/2;
+						bounds.Offset(bounds.Height/2, 0);
 					}
 
 					if (endCap == LineCap.Round ||
@@ -116,11 +115,11 @@ namespace Zenlavia
 						endCap == LineCap.DiamondAnchor ||
 						endCap == LineCap.SquareAnchor)
 					{
-						b.Width -= b.Height/2;
+						bounds.Width -= bounds.Height/2;
 					}
 
-					g.DrawLine(usedPen, new Point(b.Left, b.Top + b.Size.Height/2),
-						new Point(b.Right, b.Top + b.Size.Height/2));
+					g.DrawLine(usedPen, new Point(bounds.Left, bounds.Top + bounds.Size.Height/2),
+						new Point(bounds.Right, bounds.Top + bounds.Size.Height/2));
 					break;
 
 				case Orientation.Vertical:
@@ -130,8 +129,8 @@ namespace Zenlavia
 						endCap == LineCap.DiamondAnchor ||
 						endCap == LineCap.SquareAnchor)
 					{
-						b.Height -= b.Width/2;
-						b.Offset(0, b.Width/2);
+						bounds.Height -= bounds.Width/2;
+						bounds.Offset(0, bounds.Width/2);
 					}
 
 					if (startCap == LineCap.Round ||
@@ -140,12 +139,12 @@ namespace Zenlavia
 						startCap == LineCap.DiamondAnchor ||
 						startCap == LineCap.SquareAnchor)
 					{
-						b.Height -= b.Width/2;
+						bounds.Height -= bounds.Width/2;
 					}
 					// The line runs bottom to top, so the start cap sits at the bottom and the end
 					// cap at the top, which is why endCap drives the offset above.
-					g.DrawLine(usedPen, new Point(b.Left + b.Size.Width/2, b.Bottom),
-						new Point(b.Left + b.Size.Width/2, b.Top));
+					g.DrawLine(usedPen, new Point(bounds.Left + bounds.Size.Width/2, bounds.Bottom),
+						new Point(bounds.Left + bounds.Size.Width/2, bounds.Top));
 					break;
 
 				default:
