@@ -20,7 +20,7 @@ namespace Zenlavia.Common
         public static string Encrypt(string toEncrypt, string key, bool useHashing)
         {
             byte[] keyArray;
-            byte[] input_string = UTF8Encoding.UTF8.GetBytes(toEncrypt);
+            byte[] toEncryptArray = UTF8Encoding.UTF8.GetBytes(toEncrypt);
             if (useHashing)
             {
                 MD5CryptoServiceProvider hashmd5 = new MD5CryptoServiceProvider();
@@ -36,10 +36,9 @@ namespace Zenlavia.Common
             des.Mode = CipherMode.ECB;
             des.Padding = PaddingMode.PKCS7;
             ICryptoTransform cTransform = des.CreateEncryptor();
-            byte[] encryptedData = cTransform.TransformFinalBlock(input_string, 0, input_string.Length);
+            byte[] encryptedData = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
             des.Clear();
-            string result = Convert.ToBase64String(encryptedData, 0, encryptedData.Length);
-            return result;
+            return Convert.ToBase64String(encryptedData, 0, encryptedData.Length);
         }
     }
 }
