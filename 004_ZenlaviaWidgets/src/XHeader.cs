@@ -150,7 +150,7 @@ namespace Zenlavia.Widgets
 				f.LineAlignment = StringAlignment.Center;
 
 				using(SolidBrush brush = new SolidBrush(ForeColor))
-					g.DrawString(text, Font, brush, textBounds, f);
+					g.DrawString(text, Font, brush, bounds, f);
 			}
 		}
 		
@@ -182,9 +182,6 @@ namespace Zenlavia.Widgets
 		{
 			base.OnPaint (e);
 
-			Rectangle r = ClientRectangle;
-			r.Offset(0, Height - 4);
-			r.Height = 4;
 			using(LinearGradientBrush brush = new LinearGradientBrush(new Rectangle(0, 0, 1, Height),
 					   SystemColors.ControlLight, SystemColors.ControlDark, LinearGradientMode.Vertical))
 			{
