@@ -20,7 +20,7 @@ namespace MelmeBex.DAL.Base.Extra
 			return default(System.Data.DataTable);
 		}
 		
-		public virtual bool UpdatePaymentMethods(System.Data.DataTable dataTamble) {
+		public virtual bool UpdatePaymentMethods(System.Data.DataTable dataTable) {
 			return default(bool);
 		}
 		

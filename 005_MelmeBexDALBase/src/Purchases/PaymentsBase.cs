@@ -39,10 +39,7 @@ namespace MelmeBex.DAL.Base.Purchases
             return null;
         }
 
-        /// <summary>
-        /// The parameter is named orderID but this looks up by payment number.
-        /// </summary>
-        public virtual DataTable GetByPaymentID(int orderID)
+        public virtual DataTable GetByPaymentID(int paymentID)
         {
             return null;
         }

@@ -794,10 +794,10 @@ namespace MelmeBex.DAL.OleDb.Purchases
             return QueryHelper.ExecuteQuery(selectCmd, "Payments");
         }
 
-        public override DataTable GetByPaymentID(int orderID)
+        public override DataTable GetByPaymentID(int paymentID)
         {
-            // orderID is an int, so adding it directly to the SQL can only produce digits.
-            string selectCmd = @"SELECT * FROM Payments WHERE PaymentID = " + orderID;
+            // paymentID is an int, so adding it directly to the SQL can only produce digits.
+            string selectCmd = @"SELECT * FROM Payments WHERE PaymentID = " + paymentID;
 
             return QueryHelper.ExecuteQuery(selectCmd, "Payments");
         }
