@@ -42,7 +42,7 @@ namespace MelmeBex.DAL.Base.Purchases
 		/// <summary>
 		/// Takes an int even though the other lookups take a string transaction ID.
 		/// </summary>
-		public virtual System.Data.DataTable GetByCreditNoteID(int invoiceID) {
+		public virtual System.Data.DataTable GetByCreditNoteID(int creditNoteID) {
 			return default(System.Data.DataTable);
 		}
 		

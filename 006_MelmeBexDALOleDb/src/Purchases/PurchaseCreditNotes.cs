@@ -68,9 +68,9 @@ namespace MelmeBex.DAL.OleDb.Purchases
             return QueryHelper.ExecuteQuery(strSql, "PurchaseCreditNotes");
         }
 
-        public override DataTable GetByCreditNoteID(int invoiceID)
+        public override DataTable GetByCreditNoteID(int creditNoteID)
         {
-            string strSql = string.Format("SELECT * FROM PurchaseCreditNotes WHERE PurchaseCreditNoteID = {0}", invoiceID);
+            string strSql = string.Format("SELECT * FROM PurchaseCreditNotes WHERE PurchaseCreditNoteID = {0}", creditNoteID);
             return QueryHelper.ExecuteQuery(strSql, "PurchaseCreditNotes");
         }
 
