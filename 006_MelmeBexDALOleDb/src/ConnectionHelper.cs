@@ -34,7 +34,7 @@ namespace MelmeBex.DAL.OleDb
             // missing, settings is null and the type fails to initialise.
             settings = ConfigurationManager.ConnectionStrings[ConfigurationManager.AppSettings[CONNECTION_STR]];
             // The database password is appended here, so the configured connection string must not
-            // already end with a semicolon issue or set its own password.
+            // already end with a semicolon or set its own password.
             builder = new OleDbConnectionStringBuilder(settings.ConnectionString + ";Jet OLEDB:Database Password=" + DB_DWP);
 
             Assembly thisAssem = Assembly.GetExecutingAssembly();
