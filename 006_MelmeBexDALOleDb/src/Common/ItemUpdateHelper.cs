@@ -287,7 +287,7 @@ namespace MelmeBex.DAL.OleDb.Common
                         cmd.Parameters.Clear();
                         cmd.Parameters.Add(new OleDbParameter("@luc", lucval));
                         cmd.Parameters.Add(new OleDbParameter("@itemid", row["ItemID"].ToString()));
-                        cmd.Parameters.Add(new OleDbParameter("@txid", (object)transactionID ?? string.Empty));
+                        cmd.Parameters.Add(new OleDbParameter("@txid", transactionID ?? string.Empty));
                         cmd.ExecuteNonQuery();
                     }
                 }
@@ -303,11 +303,11 @@ namespace MelmeBex.DAL.OleDb.Common
         public static bool UpdateLUCForItems(DataTable dt, DbConnection conn, DbTransaction tx)
         {
             bool result = false;
-            double lucval = 0.0;
+            double percentage = 0.0;
             using (var cmd = conn.CreateCommand())
             {
                 cmd.Transaction = tx;
-                double feePrice = 0;
+                double salesPrice = 0;
 
                 foreach (DataRow row in dt.Rows)
                 {
@@ -315,22 +315,20 @@ namespace MelmeBex.DAL.OleDb.Common
                     {
                         if (row["LUC"] != DBNull.Value && Convert.ToDouble(row["LUC"]) > 0)
                         {
-                            cmd.CommandText = string.Format("SELECT Percentage FROM Items WHERE ItemID = @itemid");
+                            cmd.CommandText = "SELECT Percentage FROM Items WHERE ItemID = @itemid";
                             cmd.Parameters.Clear();
                             cmd.Parameters.Add(new OleDbParameter("@itemid", OleDbType.VarChar, 30));
                             cmd.Parameters["@itemid"].Value = row["ItemID"].ToString();
 
-                            // Although it goes into lucval, the value read here is Percentage, not
-                            // LUC.
-                            double.TryParse(cmd.ExecuteScalar().ToString(), out lucval);
-                            feePrice = (((lucval / 100) * Convert.ToDouble(row["LUC"])) + Convert.ToDouble(row["LUC"]));
+                            double.TryParse(cmd.ExecuteScalar().ToString(), out percentage);
+                            salesPrice = (((percentage / 100) * Convert.ToDouble(row["LUC"])) + Convert.ToDouble(row["LUC"]));
                             cmd.CommandText = "UPDATE Items SET LUC = @luc, SalesPrice = @salesprice WHERE ItemID = @itemid";
                             cmd.Parameters.Clear();
                             cmd.Parameters.Add(new OleDbParameter("@luc", OleDbType.Double, 8));
                             cmd.Parameters.Add(new OleDbParameter("@salesprice", OleDbType.Double, 8));
                             cmd.Parameters.Add(new OleDbParameter("@itemid", OleDbType.VarChar, 30));
                             cmd.Parameters["@luc"].Value = Convert.ToDouble(row["LUC"]);
-                            cmd.Parameters["@salesprice"].Value = feePrice;
+                            cmd.Parameters["@salesprice"].Value = salesPrice;
                             cmd.Parameters["@itemid"].Value = row["ItemID"].ToString();
                             cmd.ExecuteNonQuery();
                         }
@@ -366,14 +364,13 @@ namespace MelmeBex.DAL.OleDb.Common
                             cmd.Parameters.Clear();
                             cmd.Parameters.Add(new OleDbParameter("@itemid", row["ItemID"].ToString()));
                             double.TryParse(cmd.ExecuteScalar().ToString(), out lucval);
-                            OleDbParameter lucparameter = new OleDbParameter();
-                            lucparameter = new OleDbParameter("@LUC", OleDbType.Double);
+                            OleDbParameter lucparameter = new OleDbParameter("@LUC", OleDbType.Double);
                             lucparameter.Value = lucval;
                             cmd.CommandText = "UPDATE ApplyForPurchaseInvoiceDetails SET LUC = @LUC WHERE ItemID = @itemid AND TransactionID = @txid";
                             cmd.Parameters.Clear();
                             cmd.Parameters.Add(lucparameter);
                             cmd.Parameters.Add(new OleDbParameter("@itemid", row["ItemID"].ToString()));
-                            cmd.Parameters.Add(new OleDbParameter("@txid", (object)pcnId ?? string.Empty));
+                            cmd.Parameters.Add(new OleDbParameter("@txid", pcnId ?? string.Empty));
                             cmd.ExecuteNonQuery();
                         }
                     }
@@ -393,7 +390,7 @@ namespace MelmeBex.DAL.OleDb.Common
                             cmd.Parameters.Clear();
                             cmd.Parameters.Add(new OleDbParameter("@luc", lucval));
                             cmd.Parameters.Add(new OleDbParameter("@itemid", row["ItemID"].ToString()));
-                            cmd.Parameters.Add(new OleDbParameter("@txid", (object)pcnId ?? string.Empty));
+                            cmd.Parameters.Add(new OleDbParameter("@txid", pcnId ?? string.Empty));
                             cmd.ExecuteNonQuery();
                         }
                     }

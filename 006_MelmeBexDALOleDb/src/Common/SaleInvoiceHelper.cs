@@ -23,14 +23,12 @@ namespace MelmeBex.DAL.OleDb.Common
             {
                 cmd.Transaction = tx;
 
-                var qty = "UPDATE SaleInvoices SET AppliedCreditAmount = AppliedCreditAmount + @amount, " +
+                cmd.CommandText = "UPDATE SaleInvoices SET AppliedCreditAmount = AppliedCreditAmount + @amount, " +
                           "NetDueAmount = NetDueAmount - @amount WHERE TransactionID = @txid";
-
-                cmd.CommandText = qty;
                 AddParameter(cmd, "@amount", amount);
                 // A null transaction ID is sent as an empty string, because a null parameter value
                 // would not bind.
-                AddParameter(cmd, "@txid", (object)siTxID ?? string.Empty);
+                AddParameter(cmd, "@txid", siTxID ?? string.Empty);
                 cmd.ExecuteNonQuery();
                 result = true;
             }
@@ -50,8 +48,8 @@ namespace MelmeBex.DAL.OleDb.Common
                 saleInvoiceCreditamntCmd.Transaction = tx;
                 saleInvoiceCreditamntCmd.CommandText = "UPDATE SaleInvoices SET AppliedCreditAmount = @amount WHERE TransactionID = @txid";
                 AddParameter(saleInvoiceCreditamntCmd, "@amount", creditAmount);
-                AddParameter(saleInvoiceCreditamntCmd, "@txid", (object)transactionID ?? string.Empty);
-                result = (saleInvoiceCreditamntCmd.ExecuteNonQuery() > 0) ? true : false;
+                AddParameter(saleInvoiceCreditamntCmd, "@txid", transactionID ?? string.Empty);
+                result = saleInvoiceCreditamntCmd.ExecuteNonQuery() > 0;
             }
             return result;
 

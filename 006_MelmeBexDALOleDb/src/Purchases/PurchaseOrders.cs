@@ -125,7 +125,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
 				{
 					// Changes are captured before UpdateTable, because the AcceptChanges that
 					// follows clears the row states; dt is null when no line changed.
-					DataTable dt =  ((DataTable)detailsDataTable).GetChanges();
+					DataTable dt =  detailsDataTable.GetChanges();
                     if (QueryHelper.UpdateTable(conn, trans, detailsDataTable, "PurchaseOrderDetails"))
                     {
                         if (dt != null)
@@ -133,7 +133,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
                             // Stock quantities are adjusted only for changed lines, inside the
                             // same transaction, so a failure rolls back both the lines and the
                             // stock.
-                            MelmeBex.DAL.OleDb.Common.ItemUpdateHelper.UpdateItemsQuantitiesForPurchase((DataTable)dt, conn, trans, true, false, true, false, "Quantity");
+                            MelmeBex.DAL.OleDb.Common.ItemUpdateHelper.UpdateItemsQuantitiesForPurchase(dt, conn, trans, true, false, true, false, "Quantity");
                         }
                         // Runs only when UpdateTable reports success; otherwise the detail rows
                         // keep their pending states.
@@ -176,7 +176,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
                 }
                 using (System.Data.Common.DbCommand cmd = conn.CreateCommand())
                 {
-                    cmd.Transaction = (System.Data.Common.DbTransaction)trans;
+                    cmd.Transaction = trans;
                     cmd.CommandText = "DELETE FROM PurchaseOrders WHERE TransactionID = @p1";
                     System.Data.Common.DbParameter param = cmd.CreateParameter();
                     param.ParameterName = "@p1";
@@ -188,12 +188,12 @@ namespace MelmeBex.DAL.OleDb.Purchases
 
                 if (detailsDataTable != null)
                 {
-                    DataTable dt = ((DataTable)detailsDataTable).GetChanges();
+                    DataTable dt = detailsDataTable.GetChanges();
                     if (dt != null)
                     {
                         // Same adjustment call as in Update, applied to the lines marked deleted
                         // above.
-                        MelmeBex.DAL.OleDb.Common.ItemUpdateHelper.UpdateItemsQuantitiesForPurchase((DataTable)dt, conn, trans, true, false, true, false, "Quantity");
+                        MelmeBex.DAL.OleDb.Common.ItemUpdateHelper.UpdateItemsQuantitiesForPurchase(dt, conn, trans, true, false, true, false, "Quantity");
                     }
                 }
                 trans.Commit();
