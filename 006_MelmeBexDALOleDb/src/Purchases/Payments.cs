@@ -182,7 +182,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
 
                     if (intIsPrepayment == 1)
                     {
-                        string transactionid = row["PurchaseInvoiceTransactionID", version].ToString();
+                        string prepaymentTransactionID = row["PurchaseInvoiceTransactionID", version].ToString();
                         double amount = 0.0;
                         // New lines, and every line when the whole payment is deleted, apply the
                         // full amount. Edited lines apply only the change. For example, 100 edited
@@ -216,7 +216,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
                             cmdOverPayments.Parameters.Add(new OleDbParameter("@p1", OleDbType.Double, 8));
                             cmdOverPayments.Parameters["@p1"].Value = amount;
                             cmdOverPayments.Parameters.Add(new OleDbParameter("@p2", OleDbType.VarChar, 50));
-                            cmdOverPayments.Parameters["@p2"].Value = transactionid;
+                            cmdOverPayments.Parameters["@p2"].Value = prepaymentTransactionID;
                         }
                         else
                         {
@@ -231,7 +231,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
                                 "TransactionID", 50, DataRowVersion.Original));
 
                             cmdOverPayments.Parameters["@prepaymentused"].Value = amount;
-                            cmdOverPayments.Parameters["@transactionid"].Value = transactionid;
+                            cmdOverPayments.Parameters["@transactionid"].Value = prepaymentTransactionID;
                         }
 
                         // Runs once for each prepayment line. A TransactionID that matches no row
@@ -306,7 +306,6 @@ namespace MelmeBex.DAL.OleDb.Purchases
                     else if (!IsDelete)
                     {
                         // if prepayment, no quantity update
-                        var tempDetailsDT = expenseDetailsDataTable.GetChanges();
                         QueryHelper.UpdateTable(conn, tx, expenseDetailsDataTable, "Expenses");
                         expenseDetailsDataTable.AcceptChanges();
                     }
@@ -412,14 +411,14 @@ namespace MelmeBex.DAL.OleDb.Purchases
                         {
                             diff = 0.0;
 
-                            var cmdRealAmountPaid = 0.0;
+                            var realAmountPaid = 0.0;
                             var origRealAmountPaid = 0.0;
                             var creditnoteUsedAmount = 0.0;
                             var newCreditNoteUsedAmount = 0.0;
 
                             // TryParse leaves 0 when the current amount (the old one of a removed
                             // line) is DBNull or not a number.
-                            double.TryParse(row["RealAmountPaid", version].ToString(), out cmdRealAmountPaid);
+                            double.TryParse(row["RealAmountPaid", version].ToString(), out realAmountPaid);
                             if (row.RowState == DataRowState.Modified)
                             {
                                 if (row.HasVersion(DataRowVersion.Original))
@@ -427,22 +426,22 @@ namespace MelmeBex.DAL.OleDb.Purchases
                                     double.TryParse(row["RealAmountPaid", DataRowVersion.Original].ToString(), out origRealAmountPaid);
                                 }
 
-                                diff = cmdRealAmountPaid - origRealAmountPaid;
+                                diff = realAmountPaid - origRealAmountPaid;
                             }
                             else if (row.RowState == DataRowState.Unchanged)
                             {
                                 // An unchanged line gets a diff here, but the new-amount step
                                 // below keeps the stored AmountUsed for unchanged rows, so this
                                 // diff is never applied.
-                                diff = cmdRealAmountPaid;
+                                diff = realAmountPaid;
                             }
                             else if (row.RowState == DataRowState.Added)
                             {
-                                diff = cmdRealAmountPaid - origRealAmountPaid;
+                                diff = realAmountPaid - origRealAmountPaid;
                             }
                             else if (row.RowState == DataRowState.Deleted)
                             {
-                                diff = -cmdRealAmountPaid;
+                                diff = -realAmountPaid;
                             }
 
                             // The sign is flipped before it is added to AmountUsed. For example, a
@@ -625,7 +624,6 @@ namespace MelmeBex.DAL.OleDb.Purchases
                 {
                     // The detail lines are saved only after the balance updates above, because
                     // those updates depend on the RowState values that AcceptChanges resets.
-                    DataTable tempDetailsDT = detailsDataTable.GetChanges();
                     if (QueryHelper.UpdateTable(conn, tx, detailsDataTable, "PaymentApplyForInvoiceDetails"))
                     {
                         detailsDataTable.AcceptChanges();
@@ -787,9 +785,9 @@ namespace MelmeBex.DAL.OleDb.Purchases
         public override DataTable GetByVendorIDForSearch(string vendorID)
         {
             // Results are sorted by vendor first, then newest payment first within each vendor.
-            var orderByBranchID = "ORDER BY VendorID, PaymentDate DESC";
+            var orderByClause = "ORDER BY VendorID, PaymentDate DESC";
 
-            string selectCmd = string.Format("SELECT * FROM Payments WHERE VendorID LIKE '%{0}%' {1}", EscapeSql(vendorID), orderByBranchID);
+            string selectCmd = string.Format("SELECT * FROM Payments WHERE VendorID LIKE '%{0}%' {1}", EscapeSql(vendorID), orderByClause);
 
             return QueryHelper.ExecuteQuery(selectCmd, "Payments");
         }
