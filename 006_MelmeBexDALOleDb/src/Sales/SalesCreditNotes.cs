@@ -63,21 +63,21 @@ namespace MelmeBex.DAL.OleDb.Sales
 			DbConnection cnn = ConnectionHelper.CreateConnection();
 			DbDataAdapter da = ConnectionHelper.CreateDataAdapter();
 
-            DbCommand cnd = ConnectionHelper.CreateCommand();
+            DbCommand cmd = ConnectionHelper.CreateCommand();
 			string Comd = "SELECT * " +
 				"FROM SaleCreditNotes WHERE (SaleCreditNoteDate >= @fromdate) AND (SaleCreditNoteDate < @todate) " +
 				"ORDER BY SaleCreditNoteDate DESC";
 
 
-			cnd.Connection = cnn;
-			cnd.CommandText = Comd;
-			cnd.Parameters.Add(QueryHelper.CreateInputDateTimeParam("@fromdate", "SaleCreditNoteDate", DataRowVersion.Current));
-			cnd.Parameters.Add(QueryHelper.CreateInputDateTimeParam("@todate", "SaleCreditNoteDate", DataRowVersion.Current));
+			cmd.Connection = cnn;
+			cmd.CommandText = Comd;
+			cmd.Parameters.Add(QueryHelper.CreateInputDateTimeParam("@fromdate", "SaleCreditNoteDate", DataRowVersion.Current));
+			cmd.Parameters.Add(QueryHelper.CreateInputDateTimeParam("@todate", "SaleCreditNoteDate", DataRowVersion.Current));
 
-			cnd.Parameters[0].Value = from;
-			cnd.Parameters[1].Value = to;
+			cmd.Parameters[0].Value = from;
+			cmd.Parameters[1].Value = to;
 
-			da.SelectCommand = cnd;
+			da.SelectCommand = cmd;
 			da.Fill(dt);
 			return dt;
 		}
@@ -1023,7 +1023,7 @@ WHERE RecordID = @recordID";
 			{
 				if(dataTable.Rows.Count > 0)
 				{
-					List<DataRow> deletedRow = new List<DataRow>();
+					List<DataRow> rowsToDelete = new List<DataRow>();
 
 					DataView dvInventoryTransaction;
 					// The document's TransactionID is read from the first row only. All rows in
@@ -1135,12 +1135,12 @@ WHERE RecordID = @recordID";
 									}
 								}
 							}
-							deletedRow.Add(dataRowView.Row);
+							rowsToDelete.Add(dataRowView.Row);
 						}
 
 						// Movement rows are deleted only after the loop, because deleting them
 						// inside it would change the DataView being enumerated.
-						foreach (DataRow deleteRow in deletedRow)
+						foreach (DataRow deleteRow in rowsToDelete)
 						{
 							deleteRow.Delete();
 						}
@@ -1156,7 +1156,7 @@ WHERE RecordID = @recordID";
 				// rebuilds them from the current rows. A new record has nothing to reverse.
 				if(!IsNewRecord && dataTable.Rows.Count > 0)
 				{
-					List<DataRow> deletedRow = new List<DataRow>();
+					List<DataRow> rowsToDelete = new List<DataRow>();
 
 					DataView dvInventoryTransaction;
 					if(dataTable.Rows[0].RowState == DataRowState.Deleted)
@@ -1246,10 +1246,10 @@ WHERE RecordID = @recordID";
 									}
 								}
 							}
-							deletedRow.Add(dataRowView.Row);
+							rowsToDelete.Add(dataRowView.Row);
 						}
 
-						foreach (DataRow deleteRow in deletedRow)
+						foreach (DataRow deleteRow in rowsToDelete)
 						{
 							deleteRow.Delete();
 						}
