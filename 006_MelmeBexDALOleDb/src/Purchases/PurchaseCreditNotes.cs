@@ -26,7 +26,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
 
             DataTable dataTable = new DataTable("PurchaseCreditNotes");
             DbConnection conn = ConnectionHelper.CreateConnection();
-            DbDataAdapter cmd = ConnectionHelper.CreateDataAdapter();
+            DbDataAdapter adapter = ConnectionHelper.CreateDataAdapter();
 
             string strSql =
                 "SELECT * FROM PurchaseCreditNotes WHERE (CreditNoteDate >= @fromdate) " +
@@ -42,8 +42,8 @@ namespace MelmeBex.DAL.OleDb.Purchases
             selectCommand.Parameters[0].Value = myFromDate;
             selectCommand.Parameters[1].Value = myToDate;
 
-            cmd.SelectCommand = selectCommand;
-            cmd.Fill(dataTable);
+            adapter.SelectCommand = selectCommand;
+            adapter.Fill(dataTable);
 
             return dataTable;
         }
@@ -78,7 +78,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
         {
             bool ret = false;
             DbConnection conn = ConnectionHelper.CreateConnection();
-            DbDataAdapter cmd = ConnectionHelper.CreateDataAdapter();
+            DbDataAdapter adapter = ConnectionHelper.CreateDataAdapter();
             DbTransaction tx = conn.BeginTransaction();
             try
             {
@@ -87,24 +87,24 @@ namespace MelmeBex.DAL.OleDb.Purchases
                 selectCommand.CommandText = "SELECT * FROM PurchaseCreditNotes";
 
                 DbCommandBuilder cmdBuilder = ConnectionHelper.CreateCommandBuilder();
-                cmd.SelectCommand = selectCommand;
-                cmdBuilder.DataAdapter = cmd;
+                adapter.SelectCommand = selectCommand;
+                cmdBuilder.DataAdapter = adapter;
                 cmdBuilder.SetAllValues = true;
                 cmdBuilder.DataAdapter.AcceptChangesDuringUpdate = true;
 
-                cmd.InsertCommand = cmdBuilder.GetInsertCommand();
-                cmd.InsertCommand.Transaction = tx;
-                cmd.DeleteCommand = cmdBuilder.GetDeleteCommand();
-                cmd.DeleteCommand.Transaction = tx;
-                cmd.UpdateCommand = cmdBuilder.GetUpdateCommand();
-                cmd.UpdateCommand.Transaction = tx;
+                adapter.InsertCommand = cmdBuilder.GetInsertCommand();
+                adapter.InsertCommand.Transaction = tx;
+                adapter.DeleteCommand = cmdBuilder.GetDeleteCommand();
+                adapter.DeleteCommand.Transaction = tx;
+                adapter.UpdateCommand = cmdBuilder.GetUpdateCommand();
+                adapter.UpdateCommand.Transaction = tx;
 
                 // Only the changed rows are sent to the database. AcceptChanges is then called on
                 // the source table so the same changes are not saved again.
                 DataTable changes = masterDataTable.GetChanges();
                 if (changes != null)
                 {
-                    ret = (cmd.Update(changes) > 0);
+                    ret = (adapter.Update(changes) > 0);
                     masterDataTable.AcceptChanges();
                 }
 
@@ -114,23 +114,23 @@ namespace MelmeBex.DAL.OleDb.Purchases
                 selectCommand.Transaction = tx;
                 selectCommand.CommandText = "SELECT * FROM PurchaseCreditNoteDetails";
                 cmdBuilder = ConnectionHelper.CreateCommandBuilder();
-                cmdBuilder.DataAdapter = cmd;
+                cmdBuilder.DataAdapter = adapter;
                 cmdBuilder.SetAllValues = true;
                 cmdBuilder.DataAdapter.AcceptChangesDuringUpdate = true;
 
-                cmd.InsertCommand = cmdBuilder.GetInsertCommand();
-                cmd.InsertCommand.Transaction = tx;
-                cmd.DeleteCommand = cmdBuilder.GetDeleteCommand();
-                cmd.DeleteCommand.Transaction = tx;
-                cmd.UpdateCommand = cmdBuilder.GetUpdateCommand();
-                cmd.UpdateCommand.Transaction = tx;
+                adapter.InsertCommand = cmdBuilder.GetInsertCommand();
+                adapter.InsertCommand.Transaction = tx;
+                adapter.DeleteCommand = cmdBuilder.GetDeleteCommand();
+                adapter.DeleteCommand.Transaction = tx;
+                adapter.UpdateCommand = cmdBuilder.GetUpdateCommand();
+                adapter.UpdateCommand.Transaction = tx;
 
                 changes = detailsDataTable.GetChanges();
                 if (changes != null)
                 {
                     // The result reflects only the last table written. Details changes replace the
                     // result from the master table.
-                    ret = (cmd.Update(changes) > 0);
+                    ret = (adapter.Update(changes) > 0);
                     detailsDataTable.AcceptChanges();
                 }
 
@@ -223,16 +223,16 @@ namespace MelmeBex.DAL.OleDb.Purchases
                     "PurchaseMemo, RemitTo, ShippingMethodID, " +
                     "Tax, Total, TransactionID, VendorID, AppliedCreditAmount FROM PurchaseCreditNotes";
 
-                OleDbDataAdapter cmd = new OleDbDataAdapter(querySelectCommand, (OleDbConnection)conn);
+                OleDbDataAdapter adapter = new OleDbDataAdapter(querySelectCommand, (OleDbConnection)conn);
 
-                cmd.UpdateCommand = updateCommand;
-                cmd.DeleteCommand = deleteCommand;
-                cmd.InsertCommand = insertCommand;
-                cmd.AcceptChangesDuringUpdate = false;
+                adapter.UpdateCommand = updateCommand;
+                adapter.DeleteCommand = deleteCommand;
+                adapter.InsertCommand = insertCommand;
+                adapter.AcceptChangesDuringUpdate = false;
 
                 // The master row is written first. The detail tables saved later in this
                 // transaction refer to its TransactionID.
-                cmd.Update(masterDataTable);
+                adapter.Update(masterDataTable);
 
                 if (piDetailsDataTable != null)
                 {
@@ -399,7 +399,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
 
             bool ret = false;
             DbConnection conn = ConnectionHelper.CreateConnection();
-            DbDataAdapter cmd = ConnectionHelper.CreateDataAdapter();
+            DbDataAdapter adapter = ConnectionHelper.CreateDataAdapter();
             DbTransaction tx = conn.BeginTransaction();
             try
             {
@@ -408,22 +408,22 @@ namespace MelmeBex.DAL.OleDb.Purchases
                 selectCommand.CommandText = "SELECT * FROM PurchaseCreditNotes";
 
                 DbCommandBuilder cmdBuilder = ConnectionHelper.CreateCommandBuilder();
-                cmd.SelectCommand = selectCommand;
-                cmdBuilder.DataAdapter = cmd;
+                adapter.SelectCommand = selectCommand;
+                cmdBuilder.DataAdapter = adapter;
                 cmdBuilder.SetAllValues = true;
                 cmdBuilder.DataAdapter.AcceptChangesDuringUpdate = true;
 
-                cmd.InsertCommand = cmdBuilder.GetInsertCommand();
-                cmd.InsertCommand.Transaction = tx;
-                cmd.DeleteCommand = cmdBuilder.GetDeleteCommand();
-                cmd.DeleteCommand.Transaction = tx;
-                cmd.UpdateCommand = cmdBuilder.GetUpdateCommand();
-                cmd.UpdateCommand.Transaction = tx;
+                adapter.InsertCommand = cmdBuilder.GetInsertCommand();
+                adapter.InsertCommand.Transaction = tx;
+                adapter.DeleteCommand = cmdBuilder.GetDeleteCommand();
+                adapter.DeleteCommand.Transaction = tx;
+                adapter.UpdateCommand = cmdBuilder.GetUpdateCommand();
+                adapter.UpdateCommand.Transaction = tx;
 
                 DataTable changes = masterDataTable.GetChanges();
                 if (changes != null)
                 {
-                    ret = (cmd.Update(changes) > 0);
+                    ret = (adapter.Update(changes) > 0);
                     masterDataTable.AcceptChanges();
                 }
 
@@ -490,7 +490,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
                 // re-subtract the stocks
                 int qtynew = 0;
                 int oldqty = 0;
-                int newqty = 0;
+                int diffQty = 0;
                 oldQtyOnHand = 0;
                 oldQtyAvail = 0;
 
@@ -520,14 +520,14 @@ namespace MelmeBex.DAL.OleDb.Purchases
                         // The same rule applies to direct lines: the change in Quantity (new minus
                         // old) is taken off stock. For a new note or an added line, the whole
                         // Quantity is used.
-                        newqty = qtynew - oldqty;
+                        diffQty = qtynew - oldqty;
                     }
                     else
                     {
-                        newqty = qtynew;
+                        diffQty = qtynew;
                     }
 
-                    if (newqty != 0)
+                    if (diffQty != 0)
                     {
                         distCommand.CommandText = "SELECT QtyOnHand FROM Items WHERE ItemID = @itemid";
                         distCommand.Parameters.Clear();
@@ -547,8 +547,8 @@ namespace MelmeBex.DAL.OleDb.Purchases
                         distCommand.Parameters.Add(QueryHelper.CreateInputInt32Param("@qtyavailable", "QtyAvailable", DataRowVersion.Current));
                         distCommand.Parameters.Add(QueryHelper.CreateInputStringParam("@itemid", "ItemID", 30, DataRowVersion.Original));
 
-                        distCommand.Parameters["@qtyonhand"].Value = (oldQtyOnHand - newqty);
-                        distCommand.Parameters["@qtyavailable"].Value = (oldQtyAvail - newqty);
+                        distCommand.Parameters["@qtyonhand"].Value = (oldQtyOnHand - diffQty);
+                        distCommand.Parameters["@qtyavailable"].Value = (oldQtyAvail - diffQty);
                         distCommand.Parameters["@itemid"].Value = row["ItemID", version].ToString();
 
                         distCommand.ExecuteNonQuery();
@@ -558,21 +558,21 @@ namespace MelmeBex.DAL.OleDb.Purchases
                 selectCommand.Transaction = tx;
                 selectCommand.CommandText = "SELECT * FROM PurchaseCreditNoteDetails";
                 cmdBuilder = ConnectionHelper.CreateCommandBuilder();
-                cmdBuilder.DataAdapter = cmd;
+                cmdBuilder.DataAdapter = adapter;
                 cmdBuilder.SetAllValues = true;
                 cmdBuilder.DataAdapter.AcceptChangesDuringUpdate = true;
 
-                cmd.InsertCommand = cmdBuilder.GetInsertCommand();
-                cmd.InsertCommand.Transaction = tx;
-                cmd.DeleteCommand = cmdBuilder.GetDeleteCommand();
-                cmd.DeleteCommand.Transaction = tx;
-                cmd.UpdateCommand = cmdBuilder.GetUpdateCommand();
-                cmd.UpdateCommand.Transaction = tx;
+                adapter.InsertCommand = cmdBuilder.GetInsertCommand();
+                adapter.InsertCommand.Transaction = tx;
+                adapter.DeleteCommand = cmdBuilder.GetDeleteCommand();
+                adapter.DeleteCommand.Transaction = tx;
+                adapter.UpdateCommand = cmdBuilder.GetUpdateCommand();
+                adapter.UpdateCommand.Transaction = tx;
 
                 changes = detailsDataTable.GetChanges();
                 if (changes != null)
                 {
-                    ret = (cmd.Update(changes) > 0);
+                    ret = (adapter.Update(changes) > 0);
                     detailsDataTable.AcceptChanges();
                 }
 
@@ -614,63 +614,63 @@ namespace MelmeBex.DAL.OleDb.Purchases
                 selectCommand.Transaction = tx;
                 selectCommand.CommandText = "SELECT * FROM ApplyForPurchaseInvoiceDetails";
                 cmdBuilder = ConnectionHelper.CreateCommandBuilder();
-                cmdBuilder.DataAdapter = cmd;
+                cmdBuilder.DataAdapter = adapter;
                 cmdBuilder.SetAllValues = true;
                 cmdBuilder.DataAdapter.AcceptChangesDuringUpdate = true;
 
-                cmd.InsertCommand = cmdBuilder.GetInsertCommand();
-                cmd.InsertCommand.Transaction = tx;
-                cmd.DeleteCommand = cmdBuilder.GetDeleteCommand();
-                cmd.DeleteCommand.Transaction = tx;
-                cmd.UpdateCommand = cmdBuilder.GetUpdateCommand();
-                cmd.UpdateCommand.Transaction = tx;
+                adapter.InsertCommand = cmdBuilder.GetInsertCommand();
+                adapter.InsertCommand.Transaction = tx;
+                adapter.DeleteCommand = cmdBuilder.GetDeleteCommand();
+                adapter.DeleteCommand.Transaction = tx;
+                adapter.UpdateCommand = cmdBuilder.GetUpdateCommand();
+                adapter.UpdateCommand.Transaction = tx;
 
                 changes = detailsInvoiceDataTable.GetChanges();
                 if (changes != null)
                 {
-                    ret = (cmd.Update(changes) > 0);
+                    ret = (adapter.Update(changes) > 0);
                     detailsInvoiceDataTable.AcceptChanges();
                 }
 
                 selectCommand.Transaction = tx;
                 selectCommand.CommandText = "SELECT * FROM ApplyForPurchaseOrderDetails";
                 cmdBuilder = ConnectionHelper.CreateCommandBuilder();
-                cmdBuilder.DataAdapter = cmd;
+                cmdBuilder.DataAdapter = adapter;
                 cmdBuilder.SetAllValues = true;
                 cmdBuilder.DataAdapter.AcceptChangesDuringUpdate = true;
 
-                cmd.InsertCommand = cmdBuilder.GetInsertCommand();
-                cmd.InsertCommand.Transaction = tx;
-                cmd.DeleteCommand = cmdBuilder.GetDeleteCommand();
-                cmd.DeleteCommand.Transaction = tx;
-                cmd.UpdateCommand = cmdBuilder.GetUpdateCommand();
-                cmd.UpdateCommand.Transaction = tx;
+                adapter.InsertCommand = cmdBuilder.GetInsertCommand();
+                adapter.InsertCommand.Transaction = tx;
+                adapter.DeleteCommand = cmdBuilder.GetDeleteCommand();
+                adapter.DeleteCommand.Transaction = tx;
+                adapter.UpdateCommand = cmdBuilder.GetUpdateCommand();
+                adapter.UpdateCommand.Transaction = tx;
 
                 changes = tempPIDetailsDataTable.GetChanges();
                 if (changes != null)
                 {
-                    ret = (cmd.Update(changes) > 0);
+                    ret = (adapter.Update(changes) > 0);
                     tempPIDetailsDataTable.AcceptChanges();
                 }
 
                 selectCommand.Transaction = tx;
                 selectCommand.CommandText = "SELECT * FROM PurchaseInvoiceDetails";
                 cmdBuilder = ConnectionHelper.CreateCommandBuilder();
-                cmdBuilder.DataAdapter = cmd;
+                cmdBuilder.DataAdapter = adapter;
                 cmdBuilder.SetAllValues = true;
                 cmdBuilder.DataAdapter.AcceptChangesDuringUpdate = true;
 
-                cmd.InsertCommand = cmdBuilder.GetInsertCommand();
-                cmd.InsertCommand.Transaction = tx;
-                cmd.DeleteCommand = cmdBuilder.GetDeleteCommand();
-                cmd.DeleteCommand.Transaction = tx;
-                cmd.UpdateCommand = cmdBuilder.GetUpdateCommand();
-                cmd.UpdateCommand.Transaction = tx;
+                adapter.InsertCommand = cmdBuilder.GetInsertCommand();
+                adapter.InsertCommand.Transaction = tx;
+                adapter.DeleteCommand = cmdBuilder.GetDeleteCommand();
+                adapter.DeleteCommand.Transaction = tx;
+                adapter.UpdateCommand = cmdBuilder.GetUpdateCommand();
+                adapter.UpdateCommand.Transaction = tx;
 
                 changes = tempDirectPIDetailsDataTable.GetChanges();
                 if (changes != null)
                 {
-                    ret = (cmd.Update(changes) > 0);
+                    ret = (adapter.Update(changes) > 0);
                     tempDirectPIDetailsDataTable.AcceptChanges();
                 }
 
@@ -708,7 +708,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
         {
             bool ret = false;
             DbConnection conn = ConnectionHelper.CreateConnection();
-            DbDataAdapter cmd = ConnectionHelper.CreateDataAdapter();
+            DbDataAdapter adapter = ConnectionHelper.CreateDataAdapter();
             DbTransaction tx = conn.BeginTransaction();
 
             try
@@ -717,28 +717,27 @@ namespace MelmeBex.DAL.OleDb.Purchases
                 selectCommand.Transaction = tx;
 
                 string strSql = string.Empty;
-                int purordersQty = 0;
-                int qtynew = 0;
+                int pcnDetailsQty = 0;
+                int qtyonhand = 0;
                 int qtyavail = 0;
                 int returnedQty = 0;
 
                 // pcnID is the credit note's TransactionID. Both detail sets are read inside the
                 // transaction, so the reversal sees the rows as they are right now.
-                string purordertransactionID = pcnID;
-                strSql = string.Format("SELECT * FROM ApplyForPurchaseInvoiceDetails WHERE TransactionID = '{0}'", EscapeSqlValue(purordertransactionID));
-                DataTable purorderTable = QueryHelper.ExecuteQuery(strSql, "ApplyForPurchaseInvoiceDetails", tx);
-                strSql = string.Format("SELECT * FROM PurchaseCreditNoteDetails WHERE TransactionID = '{0}'", EscapeSqlValue(purordertransactionID));
-                DataTable purordertable1 = QueryHelper.ExecuteQuery(strSql, "PurchaseCreditNoteDetails", tx);
+                strSql = string.Format("SELECT * FROM ApplyForPurchaseInvoiceDetails WHERE TransactionID = '{0}'", EscapeSqlValue(pcnID));
+                DataTable applyForPIDetailsTable = QueryHelper.ExecuteQuery(strSql, "ApplyForPurchaseInvoiceDetails", tx);
+                strSql = string.Format("SELECT * FROM PurchaseCreditNoteDetails WHERE TransactionID = '{0}'", EscapeSqlValue(pcnID));
+                DataTable pcnDetailsTable = QueryHelper.ExecuteQuery(strSql, "PurchaseCreditNoteDetails", tx);
 
                 // The inventory rows are reversed before the item stock counts are restored.
-                if (purorderTable != null)
+                if (applyForPIDetailsTable != null)
                 {
-                    DoStockOut(conn, tx, purorderTable, userID, false, true, false, masterRow);
+                    DoStockOut(conn, tx, applyForPIDetailsTable, userID, false, true, false, masterRow);
                 }
 
-                if (purordertable1 != null)
+                if (pcnDetailsTable != null)
                 {
-                    DoStockOut(conn, tx, purordertable1, userID, false, true, true, masterRow);
+                    DoStockOut(conn, tx, pcnDetailsTable, userID, false, true, true, masterRow);
                 }
 
                 DbCommand distCommand1 = conn.CreateCommand();
@@ -754,21 +753,21 @@ namespace MelmeBex.DAL.OleDb.Purchases
                 // Each direct line's Quantity is read back from the database and added to
                 // QtyOnHand and QtyAvailable. This undoes the stock reduction made when the line
                 // was saved.
-                foreach (DataRow row in purordertable1.Rows)
+                foreach (DataRow row in pcnDetailsTable.Rows)
                 {
                     distCommand1.CommandText = "SELECT Quantity FROM PurchaseCreditNoteDetails WHERE ItemID = @itemid AND TransactionID = @transactionid";
                     distCommand1.Parameters.Clear();
                     distCommand1.Parameters.Add(QueryHelper.CreateInputStringParam("@itemid", "ItemID", 30, DataRowVersion.Current));
                     distCommand1.Parameters.Add(QueryHelper.CreateInputStringParam("@transactionid", "TransactionID", 50, DataRowVersion.Current));
                     distCommand1.Parameters["@itemid"].Value = row["ItemID"].ToString();
-                    distCommand1.Parameters["@transactionid"].Value = purordertransactionID;
-                    int.TryParse(distCommand1.ExecuteScalar().ToString(), out purordersQty);
+                    distCommand1.Parameters["@transactionid"].Value = pcnID;
+                    int.TryParse(distCommand1.ExecuteScalar().ToString(), out pcnDetailsQty);
 
                     distCommand2.CommandText = "SELECT QtyOnHand FROM Items WHERE ItemID = @itemid";
                     distCommand2.Parameters.Clear();
                     distCommand2.Parameters.Add(QueryHelper.CreateInputStringParam("@itemid", "ItemID", 30, DataRowVersion.Current));
                     distCommand2.Parameters["@itemid"].Value = row["ItemID"].ToString();
-                    int.TryParse(distCommand2.ExecuteScalar().ToString(), out qtynew);
+                    int.TryParse(distCommand2.ExecuteScalar().ToString(), out qtyonhand);
 
                     distCommand3.CommandText = "SELECT QtyAvailable FROM Items WHERE ItemID = @itemid";
                     distCommand3.Parameters.Clear();
@@ -781,8 +780,8 @@ namespace MelmeBex.DAL.OleDb.Purchases
                     distCommand4.Parameters.Add(QueryHelper.CreateInputInt32Param("@qtyonhand", "QtyOnHand", DataRowVersion.Current));
                     distCommand4.Parameters.Add(QueryHelper.CreateInputInt32Param("@qtyavailable", "QtyAvailable", DataRowVersion.Current));
                     distCommand4.Parameters.Add(QueryHelper.CreateInputStringParam("@itemid", "ItemID", 30, DataRowVersion.Original));
-                    distCommand4.Parameters["@qtyonhand"].Value = purordersQty;
-                    distCommand4.Parameters["@qtyavailable"].Value = purordersQty;
+                    distCommand4.Parameters["@qtyonhand"].Value = pcnDetailsQty;
+                    distCommand4.Parameters["@qtyavailable"].Value = pcnDetailsQty;
                     distCommand4.Parameters["@itemid"].Value = row["ItemID"].ToString();
                     distCommand4.ExecuteNonQuery();
                 }
@@ -796,7 +795,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
                 // Each invoice-return line adds its Returned back to stock. IsInvoice chooses the
                 // row looked up. With any other IsInvoice value, returnedQty keeps the previous
                 // row's value.
-                foreach (DataRow row in purorderTable.Rows)
+                foreach (DataRow row in applyForPIDetailsTable.Rows)
                 {
                     if (Convert.ToInt32(row["IsInvoice"]) == 1)
                     {
@@ -805,7 +804,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
                         distCommand5.Parameters.Add(QueryHelper.CreateInputStringParam("@itemid", "ItemID", 30, DataRowVersion.Current));
                         distCommand5.Parameters.Add(QueryHelper.CreateInputStringParam("@transactionid", "TransactionID", 50, DataRowVersion.Current));
                         distCommand5.Parameters["@itemid"].Value = row["ItemID"].ToString();
-                        distCommand5.Parameters["@transactionid"].Value = purordertransactionID;
+                        distCommand5.Parameters["@transactionid"].Value = pcnID;
                         int.TryParse(distCommand5.ExecuteScalar().ToString(), out returnedQty);
                     }
                     else if (Convert.ToInt32(row["IsInvoice"]) == 0)
@@ -815,7 +814,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
                         distCommand5.Parameters.Add(QueryHelper.CreateInputStringParam("@itemid", "ItemID", 30, DataRowVersion.Current));
                         distCommand5.Parameters.Add(QueryHelper.CreateInputStringParam("@transactionid", "TransactionID", 50, DataRowVersion.Current));
                         distCommand5.Parameters["@itemid"].Value = row["ItemID"].ToString();
-                        distCommand5.Parameters["@transactionid"].Value = purordertransactionID;
+                        distCommand5.Parameters["@transactionid"].Value = pcnID;
                         int.TryParse(distCommand5.ExecuteScalar().ToString(), out returnedQty);
                     }
 
@@ -824,7 +823,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
                     distCommand2.Parameters.Clear();
                     distCommand2.Parameters.Add(QueryHelper.CreateInputStringParam("@itemid", "ItemID", 30, DataRowVersion.Current));
                     distCommand2.Parameters["@itemid"].Value = row["ItemID"].ToString();
-                    int.TryParse(distCommand2.ExecuteScalar().ToString(), out qtynew);
+                    int.TryParse(distCommand2.ExecuteScalar().ToString(), out qtyonhand);
 
                     distCommand3.CommandText = "SELECT QtyAvailable FROM Items WHERE ItemID = @itemid";
                     distCommand3.Parameters.Clear();
@@ -845,10 +844,9 @@ namespace MelmeBex.DAL.OleDb.Purchases
                 int purinv = 0;
                 int purreturned = 0;
 
-                string purinvoiceid = piID;
-                strSql = "SELECT * FROM PurchaseInvoiceDetails WHERE TransactionID = '" + EscapeSqlValue(purinvoiceid) + "'";
+                strSql = "SELECT * FROM PurchaseInvoiceDetails WHERE TransactionID = '" + EscapeSqlValue(piID) + "'";
                 DataTable pinvdetailstable = QueryHelper.ExecuteQuery(strSql, "PurchaseInvoiceDetails", tx);
-                strSql = "SELECT * FROM ApplyForPurchaseOrderDetails WHERE TransactionID = '" + EscapeSqlValue(purinvoiceid) + "'";
+                strSql = "SELECT * FROM ApplyForPurchaseOrderDetails WHERE TransactionID = '" + EscapeSqlValue(piID) + "'";
                 DataTable applyforPOdetailstable = QueryHelper.ExecuteQuery(strSql, "ApplyForPurchaseOrderDetails", tx);
 
                 // Undo PINV
@@ -868,7 +866,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
                     distCommand.Parameters.Add(QueryHelper.CreateInputStringParam("@itemid", "ItemID", 30, DataRowVersion.Current));
                     distCommand.Parameters.Add(QueryHelper.CreateInputStringParam("@transactionid", "TransactionID", 50, DataRowVersion.Current));
                     distCommand.Parameters["@itemid"].Value = row["ItemID"].ToString();
-                    distCommand.Parameters["@transactionid"].Value = purinvoiceid;
+                    distCommand.Parameters["@transactionid"].Value = piID;
                     int.TryParse(distCommand.ExecuteScalar().ToString(), out purinv);
 
                     distCommand5.CommandText = "SELECT Returned FROM ApplyForPurchaseInvoiceDetails WHERE ItemID = @itemid AND TransactionID = @transactionid AND IsInvoice = 0";
@@ -886,7 +884,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
                     distCommand6.Parameters.Add(QueryHelper.CreateInputStringParam("@transactionid", "TransactionID", 50, DataRowVersion.Original));
                     distCommand6.Parameters["@returned"].Value = (purinv - purreturned);
                     distCommand6.Parameters["@itemid"].Value = row["ItemID"].ToString();
-                    distCommand6.Parameters["@transactionid"].Value = purinvoiceid;
+                    distCommand6.Parameters["@transactionid"].Value = piID;
                     distCommand6.ExecuteNonQuery();
                 }
 
@@ -907,7 +905,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
                         distCommand7.Parameters.Add(QueryHelper.CreateInputStringParam("@itemid", "ItemID", 30, DataRowVersion.Current));
                         distCommand7.Parameters.Add(QueryHelper.CreateInputStringParam("@transactionid", "TransactionID", 50, DataRowVersion.Current));
                         distCommand7.Parameters["@itemid"].Value = row["ItemID"].ToString();
-                        distCommand7.Parameters["@transactionid"].Value = purinvoiceid;
+                        distCommand7.Parameters["@transactionid"].Value = piID;
                         int.TryParse(distCommand7.ExecuteScalar().ToString(), out purinv);
 
                         distCommand5.CommandText = "SELECT Returned FROM ApplyForPurchaseInvoiceDetails WHERE ItemID = @itemid AND TransactionID = @transactionid AND IsInvoice = 1";
@@ -925,7 +923,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
                         distCommand8.Parameters.Add(QueryHelper.CreateInputStringParam("@transactionid", "TransactionID", 50, DataRowVersion.Original));
                         distCommand8.Parameters["@returned"].Value = (purinv - purreturned);
                         distCommand8.Parameters["@itemid"].Value = row["ItemID"].ToString();
-                        distCommand8.Parameters["@transactionid"].Value = purinvoiceid;
+                        distCommand8.Parameters["@transactionid"].Value = piID;
                         distCommand8.ExecuteNonQuery();
                     }
                 }
@@ -935,7 +933,6 @@ namespace MelmeBex.DAL.OleDb.Purchases
                 if (!piID.Equals(""))
                 {
                     // Undo CNT
-                    double creditnoteAmount = creditTotal;
                     double oldcreditnoteAmount = 0;
                     double newcreditnoteAmount = 0;
 
@@ -947,19 +944,19 @@ namespace MelmeBex.DAL.OleDb.Purchases
                     pvCommand.CommandText = "SELECT CreditNoteAmount FROM PurchaseInvoices WHERE TransactionID = @transactionid";
                     pvCommand.Parameters.Clear();
                     pvCommand.Parameters.Add(QueryHelper.CreateInputStringParam("@transactionid", "TransactionID", 50, DataRowVersion.Current));
-                    pvCommand.Parameters["@transactionid"].Value = purinvoiceid;
+                    pvCommand.Parameters["@transactionid"].Value = piID;
                     double.TryParse(pvCommand.ExecuteScalar().ToString(), out oldcreditnoteAmount);
 
                     // This note's total is taken off the invoice's running credit amount. For
                     // example, 300 - 120 = 180.
-                    newcreditnoteAmount = oldcreditnoteAmount - creditnoteAmount;
+                    newcreditnoteAmount = oldcreditnoteAmount - creditTotal;
 
                     distCommand9.CommandText = "UPDATE PurchaseInvoices SET CreditNoteAmount = @creditnoteamount WHERE TransactionID = @transactionid";
                     distCommand9.Parameters.Clear();
                     distCommand9.Parameters.Add(QueryHelper.CreateInputDoubleParam("@creditnoteamount", "CreditNoteAmount", DataRowVersion.Current));
                     distCommand9.Parameters.Add(QueryHelper.CreateInputStringParam("@transactionid", "TransactionID", 50, DataRowVersion.Original));
                     distCommand9.Parameters["@creditnoteamount"].Value = newcreditnoteAmount;
-                    distCommand9.Parameters["@transactionid"].Value = purinvoiceid;
+                    distCommand9.Parameters["@transactionid"].Value = piID;
                     distCommand9.ExecuteNonQuery();
                 }
 
@@ -977,19 +974,19 @@ namespace MelmeBex.DAL.OleDb.Purchases
                     distCommand10.CommandText = "SELECT Total FROM PurchaseInvoices WHERE TransactionID = @transactionid";
                     distCommand10.Parameters.Clear();
                     distCommand10.Parameters.Add(QueryHelper.CreateInputStringParam("@transactionid", "TransactionID", 50, DataRowVersion.Current));
-                    distCommand10.Parameters["@transactionid"].Value = purinvoiceid;
+                    distCommand10.Parameters["@transactionid"].Value = piID;
                     double.TryParse(distCommand10.ExecuteScalar().ToString(), out total);
 
                     distCommand10.CommandText = "SELECT Paid FROM PurchaseInvoices WHERE TransactionID = @transactionid";
                     distCommand10.Parameters.Clear();
                     distCommand10.Parameters.Add(QueryHelper.CreateInputStringParam("@transactionid", "TransactionID", 50, DataRowVersion.Current));
-                    distCommand10.Parameters["@transactionid"].Value = purinvoiceid;
+                    distCommand10.Parameters["@transactionid"].Value = piID;
                     double.TryParse(distCommand10.ExecuteScalar().ToString(), out paid);
 
                     distCommand10.CommandText = "SELECT CreditNoteAmount FROM PurchaseInvoices WHERE TransactionID = @transactionid";
                     distCommand10.Parameters.Clear();
                     distCommand10.Parameters.Add(QueryHelper.CreateInputStringParam("@transactionid", "TransactionID", 50, DataRowVersion.Current));
-                    distCommand10.Parameters["@transactionid"].Value = purinvoiceid;
+                    distCommand10.Parameters["@transactionid"].Value = piID;
                     double.TryParse(distCommand10.ExecuteScalar().ToString(), out creditnote);
 
                     // The status is recalculated from Paid alone: 0 when nothing is paid, 1 when
@@ -1010,7 +1007,7 @@ namespace MelmeBex.DAL.OleDb.Purchases
                     distCommand10.Parameters.Add(QueryHelper.CreateInputInt32Param("@invoicestatus", "InvoiceStatus", DataRowVersion.Current));
                     distCommand10.Parameters.Add(QueryHelper.CreateInputStringParam("@transactionid", "TransactionID", 50, DataRowVersion.Original));
                     distCommand10.Parameters["@invoicestatus"].Value = status;
-                    distCommand10.Parameters["@transactionid"].Value = purinvoiceid;
+                    distCommand10.Parameters["@transactionid"].Value = piID;
                     distCommand10.ExecuteNonQuery();
                 }
 
@@ -2129,27 +2126,27 @@ namespace MelmeBex.DAL.OleDb.Purchases
 
             // Changes to InventoryTransactions are saved before changes to InventoryCost. The
             // Inventory quantities are then rebuilt from the cost table still held in memory.
-            DbDataAdapter cmd = new OleDbDataAdapter("SELECT * FROM InventoryTransactions", (OleDbConnection)conn);
-            cmd.UpdateCommand = updateCommand;
-            cmd.DeleteCommand = deleteCommand;
-            cmd.InsertCommand = insertCommand;
+            DbDataAdapter adapter = new OleDbDataAdapter("SELECT * FROM InventoryTransactions", (OleDbConnection)conn);
+            adapter.UpdateCommand = updateCommand;
+            adapter.DeleteCommand = deleteCommand;
+            adapter.InsertCommand = insertCommand;
 
             DataTable changes = inventoryTransactionsTable.GetChanges();
             if (changes != null)
             {
-                ret = (cmd.Update(changes) > 0);
+                ret = (adapter.Update(changes) > 0);
             }
 
-            DbDataAdapter cmdInventoryCost = new OleDbDataAdapter("SELECT * FROM InventoryCost", (OleDbConnection)conn);
-            cmdInventoryCost.UpdateCommand = updateCommandInventoryCost;
-            cmdInventoryCost.DeleteCommand = deleteCommandInventoryCost;
-            cmdInventoryCost.InsertCommand = insertCommandInventoryCost;
+            DbDataAdapter adapterInventoryCost = new OleDbDataAdapter("SELECT * FROM InventoryCost", (OleDbConnection)conn);
+            adapterInventoryCost.UpdateCommand = updateCommandInventoryCost;
+            adapterInventoryCost.DeleteCommand = deleteCommandInventoryCost;
+            adapterInventoryCost.InsertCommand = insertCommandInventoryCost;
 
             DataTable changesInventoryCost = inventoryCostTable.GetChanges();
 
             if (changesInventoryCost != null)
             {
-                ret = (cmdInventoryCost.Update(changesInventoryCost) > 0);
+                ret = (adapterInventoryCost.Update(changesInventoryCost) > 0);
             }
 
             // Each Inventory batch's Qty is recalculated from the sum of QtyIn minus QtyOut. For
