@@ -31,7 +31,7 @@ namespace MelmeBex.DAL.OleDb.CompanyInfo
             byte[] outbyte = new byte[length];
             long retval;
             // With no rows returned this 100-byte zero-filled array is the result.
-            byte[] logo = new byte[100];
+            byte[] logo = new byte[length];
             long startIndex = 0;
 
             // SequentialAccess requires columns to be read in order, so the length in column 0
